@@ -92,7 +92,7 @@ namespace SistemaDescargaMasiva
             };
             // VentanaSinBorde handles moving the borderless window through the title label and
             // panel. Resizing and maximizing are turned off.
-            _ventana.Iniciar(noRedimensionable: false);
+            _ventana.Iniciar(abrirMaximizada: false);
             try
             {
                 timer1.Start();

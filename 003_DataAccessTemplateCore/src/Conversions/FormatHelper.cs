@@ -37,11 +37,10 @@ namespace DataAccessTemplate.Core.Conversions
         /// </summary>
         public static string FechaSql(DateTime fecha, bool conHora = true)
         {
-            // Without a format provider the date separators follow the current culture, not always
-            // "-".
+            // The invariant culture keeps the separators as "-" and ":" whatever the current culture.
             return conHora
-                ? fecha.ToString("yyyy-MM-dd HH:mm:ss")
-                : fecha.ToString("yyyy-MM-dd");
+                ? fecha.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+                : fecha.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
 
         /// <summary>

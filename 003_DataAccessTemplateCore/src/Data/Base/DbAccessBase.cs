@@ -169,9 +169,9 @@ namespace DataAccessTemplate.Core.Data.Base
 
             try
             {
-                // Convert.ChangeType cannot target Nullable<T>, so asking for int? always ends in
-                // the catch and returns defaultValue.
-                return (T)Convert.ChangeType(result, typeof(T));
+                // Convert.ChangeType cannot target Nullable<T>, so a nullable T converts to its
+                // underlying type.
+                return (T)Convert.ChangeType(result, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
             }
             catch
             {
@@ -267,7 +267,7 @@ namespace DataAccessTemplate.Core.Data.Base
 
             // This merge must come after the SET parameters are added, so that on a clash it is
             // the where key that gets renamed.
-            MergeWhereParameters(parameters, whereParameters);
+            whereClause = MergeWhereParameters(parameters, whereParameters, whereClause);
 
             string sql = "UPDATE " + tableName + " SET " + string.Join(", ", assignments)
                 + " WHERE " + whereClause;
@@ -427,11 +427,12 @@ namespace DataAccessTemplate.Core.Data.Base
         /// Example: SET uses s0; a where key "s0" is stored as "w_s0", and as "w_w_s0" if that is
         /// also taken.
         /// </summary>
-        private static void MergeWhereParameters(Dictionary<string, object> target, Dictionary<string, object> source)
+        private string MergeWhereParameters(Dictionary<string, object> target, Dictionary<string, object> source,
+            string whereClause)
         {
             if (source == null)
             {
-                return;
+                return whereClause;
             }
 
             foreach (KeyValuePair<string, object> parameter in source)
@@ -441,13 +442,22 @@ namespace DataAccessTemplate.Core.Data.Base
                 // Evita colisiones de nombres de parametro entre el SET y el WHERE.
                 while (target.ContainsKey(key))
                 {
-                    // The where clause text still uses the old name, so a renamed key no longer
-                    // matches its placeholder.
                     key = "w_" + key;
+                }
+
+                if (key != parameter.Key)
+                {
+                    // The where clause follows the rename, so the placeholder still matches its key.
+                    string nombre = parameter.Key.TrimStart(ParameterPrefix.ToCharArray());
+                    whereClause = System.Text.RegularExpressions.Regex.Replace(whereClause,
+                        System.Text.RegularExpressions.Regex.Escape(ParameterPrefix + nombre) + @"\b",
+                        ParameterPrefix + key.TrimStart(ParameterPrefix.ToCharArray()));
                 }
 
                 target[key] = parameter.Value;
             }
+
+            return whereClause;
         }
 
         public void Dispose()
