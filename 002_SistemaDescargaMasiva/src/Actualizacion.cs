@@ -22,7 +22,7 @@ namespace SistemaDescargaMasiva
     internal static class Actualizacion
     {
         // Dónde se publican versión y paquetes.
-        private const string UrlBase = "https://actualizaciones.example/";
+        private static readonly string UrlBase = DataAccessTemplate.Core.Common.EnvLoader.Get("URL_ACTUALIZACIONES", "https://actualizaciones.example/");
         /// <summary>
         /// Timeouts are in milliseconds: 5 seconds for the version query, 2 minutes for the package
         /// download.
@@ -34,7 +34,7 @@ namespace SistemaDescargaMasiva
         /// and again while the bytes arrive.
         /// </summary>
         private const long MaxBytes = 200L * 1024 * 1024;
-        private const string RutaRegistro = @"Software\VB and VBA Program Settings\DM\DXML";
+        internal const string RutaRegistro = @"Software\VB and VBA Program Settings\DM\DXML";
         private const string NombreExe = "ImportaXML.exe";
 
         // Llave pública con la que se verifica la firma de los paquetes.

@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
+using DataAccessTemplate.Core.Common;
 
 namespace SistemaDescargaMasiva
 {
@@ -16,14 +17,14 @@ namespace SistemaDescargaMasiva
     public static class DescargaMasiva
     {
         // ── URLs y Actions ──
-        private const string UrlAutentica = "https://cfdidescargamasivasolicitud.clouda.sat.gob.mx/Autenticacion/Autenticacion.svc";
+        private static readonly string UrlAutentica = EnvLoader.Get("URL_SAT_AUTENTICACION", "https://cfdidescargamasivasolicitud.clouda.sat.gob.mx/Autenticacion/Autenticacion.svc");
         private const string ActionAutentica = "http://DescargaMasivaTerceros.gob.mx/IAutenticacion/Autentica";
-        private const string UrlSolicitud = "https://cfdidescargamasivasolicitud.clouda.sat.gob.mx/SolicitaDescargaService.svc";
+        private static readonly string UrlSolicitud = EnvLoader.Get("URL_SAT_SOLICITUD", "https://cfdidescargamasivasolicitud.clouda.sat.gob.mx/SolicitaDescargaService.svc");
         private const string ActionSolicitudEmitidos = "http://DescargaMasivaTerceros.sat.gob.mx/ISolicitaDescargaService/SolicitaDescargaEmitidos";
         private const string ActionSolicitudRecibidos = "http://DescargaMasivaTerceros.sat.gob.mx/ISolicitaDescargaService/SolicitaDescargaRecibidos";
-        private const string UrlVerificar = "https://cfdidescargamasivasolicitud.clouda.sat.gob.mx/VerificaSolicitudDescargaService.svc";
+        private static readonly string UrlVerificar = EnvLoader.Get("URL_SAT_VERIFICACION", "https://cfdidescargamasivasolicitud.clouda.sat.gob.mx/VerificaSolicitudDescargaService.svc");
         private const string ActionVerificar = "http://DescargaMasivaTerceros.sat.gob.mx/IVerificaSolicitudDescargaService/VerificaSolicitudDescarga";
-        private const string UrlDescargar = "https://cfdidescargamasiva.clouda.sat.gob.mx/DescargaMasivaService.svc";
+        private static readonly string UrlDescargar = EnvLoader.Get("URL_SAT_DESCARGA", "https://cfdidescargamasiva.clouda.sat.gob.mx/DescargaMasivaService.svc");
         private const string ActionDescargar = "http://DescargaMasivaTerceros.sat.gob.mx/IDescargaMasivaTercerosService/Descargar";
 
         // ── Propiedades configurables desde el llamador ──

@@ -373,7 +373,7 @@ namespace SistemaDescargaMasiva
                                 // The profile's Cadena stores an encrypted value in the form
                                 // serial:IdPerfil:expiry:rfc. The expiry is either "Gratis" or a
                                 // short date formatted with the current culture.
-                                strFVen = Licencia.Encriptar(meSerial + ":" + IdPerfil + ":" + strFVen + ":" + rfc);
+                                strFVen = mdlAlreRo.Encriptar(meSerial + ":" + IdPerfil + ":" + strFVen + ":" + rfc);
                                 ConexionBD.ejecutaConsulta("update Perfiles set Cadena = '" + strFVen +
                                     "'  where IdPerfil = " + IdPerfil);
                                 mldDM.Message(1, "Se ha activado correctamente la licencia para el RFC " + rfc, 10);

@@ -21,8 +21,8 @@ namespace SistemaDescargaMasiva.Readers
         /// <summary>
         /// Public SOAP endpoint for checking the status of a CFDI.
         /// </summary>
-        public const string URL =
-            "https://consultaqr.facturaelectronica.sat.gob.mx/ConsultaCFDIService.svc";
+        public static readonly string URL = DataAccessTemplate.Core.Common.EnvLoader.Get("URL_SAT_CONSULTA",
+            "https://consultaqr.facturaelectronica.sat.gob.mx/ConsultaCFDIService.svc");
         /// <summary>
         /// Must match the operation named in the envelope body, or the service rejects the call.
         /// </summary>
