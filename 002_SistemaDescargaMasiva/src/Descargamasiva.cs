@@ -108,8 +108,8 @@ namespace SistemaDescargaMasiva
 
         /// <summary>
         /// Writes the package ZIP, extracts it into a folder named after the date range and RFC,
-        /// renames each XML after its UUID and deletes files without one. A second package with the
-        /// same dates and RFC replaces the first folder's contents.
+        /// renames each XML after its UUID and deletes files without one. The packages of one request
+        /// share that folder, so each one adds its files to those already there.
         /// </summary>
         public static void GuardarSolicitud(string idPaquete, string base64Zip)
         {
@@ -134,18 +134,12 @@ namespace SistemaDescargaMasiva
             // 1. Guardar ZIP
             File.WriteAllBytes(zipPath, bytes);
 
-            // 2. Limpiar carpeta destino antes de extraer (evita archivos duplicados)
-            if (Directory.Exists(carpetaDestino))
-            {
-                // Only top-level files are removed; a subfolder left by an earlier package would
-                // make Directory.Delete throw, since it is not recursive.
-                foreach (var f in Directory.GetFiles(carpetaDestino))
-                    File.Delete(f);
-                Directory.Delete(carpetaDestino);
-            }
-
-            // 3. Descomprimir en carpeta limpia
-            ZipFile.ExtractToDirectory(zipPath, carpetaDestino);
+            // 2. Descomprimir sobre la carpeta destino: un archivo repetido se reemplaza (evita
+            // duplicados) y los de paquetes anteriores de la misma solicitud se conservan.
+            Directory.CreateDirectory(carpetaDestino);
+            using (ZipArchive paquete = ZipFile.OpenRead(zipPath))
+                foreach (ZipArchiveEntry entrada in paquete.Entries)
+                    entrada.ExtractToFile(Path.Combine(carpetaDestino, entrada.Name), true);
             // The ZIP is deleted only after a successful extraction; if extraction throws, it
             // stays under RutaDestino.
             File.Delete(zipPath);

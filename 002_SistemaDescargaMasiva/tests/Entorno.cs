@@ -30,6 +30,9 @@ namespace ImportaXML.Tests
             Directory.CreateDirectory(CarpetaCfdi);
             Directory.CreateDirectory(CarpetaActualizaciones);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Raiz, "datos"));
+            // stubs/bin holds the stand-in for explorer.exe, which a finished download opens.
+            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+                "..", "..", "..", "..", "..", "stubs", "bin")) + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             var libre = new TcpListener(IPAddress.Loopback, 0);
             libre.Start();
             Puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
@@ -100,6 +103,16 @@ namespace ImportaXML.Tests
         public static T Control<T>(Control padre, string nombre) where T : Control
         {
             return (T)padre.Controls.Find(nombre, true)[0];
+        }
+
+        /// <summary>A profile row for the certificate of that RFC, downloading into its own folder.</summary>
+        public static int Perfil(string rfc, string password = "clave")
+        {
+            string pfx = Archivos.Pfx(rfc, "clave");
+            string carpeta = Path.Combine(Raiz, "descargas-" + rfc + "-" + Guid.NewGuid().ToString("N"));
+            SistemaDescargaMasiva.ConexionBD.EjecutarParametros("INSERT INTO Perfiles (Nombre, RFC, PFX, [Password], Carpeta, EnUso) VALUES ('Perfil "
+                + rfc + "', '" + rfc + "', ?, '" + password + "', '" + carpeta + "', false)", pfx);
+            return SistemaDescargaMasiva.ConexionBD.GetUltimoId();
         }
 
         public static string Log => File.Exists(SistemaDescargaMasiva.Logger.Archivo) ? File.ReadAllText(SistemaDescargaMasiva.Logger.Archivo) : "";
