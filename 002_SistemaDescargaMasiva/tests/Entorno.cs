@@ -86,6 +86,37 @@ namespace ImportaXML.Tests
             _servidor = null;
         }
 
+        private static readonly System.Collections.Concurrent.BlockingCollection<Action> Cola = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+        /// <summary>
+        /// Runs the test's body on the one thread that owns every window of the run, as the
+        /// program's single UI thread does; the alerts of earlier tests belong to it too.
+        /// </summary>
+        public static void EnUI(Action accion)
+        {
+            if (_hiloUI == null)
+            {
+                _hiloUI = new Thread(() => { foreach (Action tarea in Cola.GetConsumingEnumerable()) tarea(); }) { IsBackground = true };
+                _hiloUI.SetApartmentState(ApartmentState.STA);
+                _hiloUI.Start();
+            }
+            Exception error = null;
+            using (var fin = new ManualResetEventSlim())
+            {
+                Cola.Add(() =>
+                {
+                    try { accion(); }
+                    catch (Exception ex) { error = ex; }
+                    finally { fin.Set(); }
+                });
+                fin.Wait();
+            }
+            if (error != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        private static Thread _hiloUI;
+
         /// <summary>Pumps the window messages until the condition holds.</summary>
         public static bool Esperar(Func<bool> condicion, int segundos = 60)
         {
@@ -113,6 +144,27 @@ namespace ImportaXML.Tests
             SistemaDescargaMasiva.ConexionBD.EjecutarParametros("INSERT INTO Perfiles (Nombre, RFC, PFX, [Password], Carpeta, EnUso) VALUES ('Perfil "
                 + rfc + "', '" + rfc + "', ?, '" + password + "', '" + carpeta + "', false)", pfx);
             return SistemaDescargaMasiva.ConexionBD.GetUltimoId();
+        }
+
+        /// <summary>
+        /// Runs a button's Click handler, as a click does; the form's own layout may keep the
+        /// button hidden (frmActivarSW's btnActivar).
+        /// </summary>
+        public static void Clic(Form forma, string boton)
+        {
+            forma.GetType().GetMethod(boton + "_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(forma, new object[] { Control<Button>(forma, boton), EventArgs.Empty });
+        }
+
+        /// <summary>The messages of the alerts open now.</summary>
+        public static string Alertas()
+        {
+            Application.DoEvents();
+            var textos = new System.Text.StringBuilder();
+            foreach (Form forma in Application.OpenForms)
+                if (forma is DataAccessTemplate.WinForms.frmAlert && forma.Visible)
+                    textos.AppendLine(Control<Label>(forma, "lblMensaje").Text);
+            return textos.ToString();
         }
 
         public static string Log => File.Exists(SistemaDescargaMasiva.Logger.Archivo) ? File.ReadAllText(SistemaDescargaMasiva.Logger.Archivo) : "";

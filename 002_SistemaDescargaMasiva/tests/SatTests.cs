@@ -55,133 +55,148 @@ namespace ImportaXML.Tests
         [Fact]
         public void Descarga_a_mano_registra_solicita_verifica_descarga_y_guarda()
         {
-            int idPerfil = Entorno.Perfil(Rfc);
-            frmNuevaDescarga frm = Descargar(idPerfil, "2024-03-01", "2024-03-31");
+            Entorno.EnUI(() =>
+            {
+                int idPerfil = Entorno.Perfil(Rfc);
+                frmNuevaDescarga frm = Descargar(idPerfil, "2024-03-01", "2024-03-31");
 
-            Assert.True(frm.DescargaRealizada, frm.Mensaje);
-            Assert.Equal(1, frm.TipoAlert);
-            Assert.Equal("Descarga completada. Se procesaron 2 paquetes.", frm.Mensaje);
-            Assert.Equal("5", Campo(frm.IdDescarga, "IdEstatusDescarga"));
-            Assert.Equal("3", Campo(frm.IdDescarga, "EstadoSolicitud"));
-            Assert.NotEqual("", Campo(frm.IdDescarga, "FechaDescarga"));
-            Assert.NotEqual("", Campo(frm.IdDescarga, "Token"));
-            Assert.Equal(2, Campo(frm.IdDescarga, "IdPaquete").Split(new[] { "<IdsPaquetes>" }, StringSplitOptions.RemoveEmptyEntries).Length);
+                Assert.True(frm.DescargaRealizada, frm.Mensaje);
+                Assert.Equal(1, frm.TipoAlert);
+                Assert.Equal("Descarga completada. Se procesaron 2 paquetes.", frm.Mensaje);
+                Assert.Equal("5", Campo(frm.IdDescarga, "IdEstatusDescarga"));
+                Assert.Equal("3", Campo(frm.IdDescarga, "EstadoSolicitud"));
+                Assert.NotEqual("", Campo(frm.IdDescarga, "FechaDescarga"));
+                Assert.NotEqual("", Campo(frm.IdDescarga, "Token"));
+                Assert.Equal(2, Campo(frm.IdDescarga, "IdPaquete").Split(new[] { "<IdsPaquetes>" }, StringSplitOptions.RemoveEmptyEntries).Length);
 
-            string carpeta = Path.Combine(ConexionBD.GetValor("Select Carpeta from Perfiles where IdPerfil = " + idPerfil), "2024-03-01_2024-03-31_" + Rfc);
-            string[] archivos = Directory.GetFiles(carpeta).Select(Path.GetFileName).OrderBy(a => a).ToArray();
-            // Both packages' files stand in the folder, under their UUIDs; the one without a UUID is gone.
-            Assert.Equal(new[] { "AAAAAAAA-0000-4000-8000-000000000001.xml", "AAAAAAAA-0000-4000-8000-000000000002.xml",
-                "AAAAAAAA-0000-4000-8000-000000000003.xml" }, archivos);
-            Assert.Contains("Ruta final de XMLs: " + carpeta, Entorno.Log);
+                string carpeta = Path.Combine(ConexionBD.GetValor("Select Carpeta from Perfiles where IdPerfil = " + idPerfil), "2024-03-01_2024-03-31_" + Rfc);
+                string[] archivos = Directory.GetFiles(carpeta).Select(Path.GetFileName).OrderBy(a => a).ToArray();
+                // Both packages' files stand in the folder, under their UUIDs; the one without a UUID is gone.
+                Assert.Equal(new[] { "AAAAAAAA-0000-4000-8000-000000000001.xml", "AAAAAAAA-0000-4000-8000-000000000002.xml",
+                    "AAAAAAAA-0000-4000-8000-000000000003.xml" }, archivos);
+                Assert.Contains("Ruta final de XMLs: " + carpeta, Entorno.Log);
+            });
         }
 
         [Fact]
         public void El_monitor_descarga_una_solicitud_pendiente()
         {
-            int idPerfil = Entorno.Perfil(Rfc);
-            ConexionBD.Ejecutar("UPDATE Descargas SET EstadoSolicitud = 3 WHERE EstadoSolicitud IN (1, 2)");
-            ConexionBD.EjecutarParametros("INSERT INTO Descargas (IdPerfil, FechaSolicitud, FechaInicio, FechaFin, RFCEmisor, RFCReceptor, EstadoSolicitud) "
-                + "VALUES (" + idPerfil + ", ?, '2024-03-10', '2024-03-11', '" + Rfc + "', '', 1)", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-            int idDescarga = ConexionBD.GetUltimoId();
+            Entorno.EnUI(() =>
+            {
+                int idPerfil = Entorno.Perfil(Rfc);
+                ConexionBD.Ejecutar("UPDATE Descargas SET EstadoSolicitud = 3 WHERE EstadoSolicitud IN (1, 2)");
+                ConexionBD.EjecutarParametros("INSERT INTO Descargas (IdPerfil, FechaSolicitud, FechaInicio, FechaFin, RFCEmisor, RFCReceptor, EstadoSolicitud) "
+                    + "VALUES (" + idPerfil + ", ?, '2024-03-10', '2024-03-11', '" + Rfc + "', '', 1)", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                int idDescarga = ConexionBD.GetUltimoId();
 
-            // The request the monitor verifies is made as frmNuevaDescarga makes it.
-            DescargaMasiva.Pfx = File.ReadAllBytes(Archivos.Pfx(Rfc, "clave"));
-            DescargaMasiva.Password = "clave";
-            DescargaMasiva.RfcSolicitante = Rfc;
-            DescargaMasiva.RfcEmisor = Rfc;
-            DescargaMasiva.RfcReceptor = "";
-            DescargaMasiva.FechaInicial = "2024-03-10";
-            DescargaMasiva.FechaFinal = "2024-03-11";
-            var certificado = DescargaMasiva.ObtenerCertificado();
-            string token = "WRAP access_token=\"" + System.Web.HttpUtility.UrlDecode(DescargaMasiva.ObtenerToken(certificado)) + "\"";
-            ConexionBD.EjecutarParametros("UPDATE Descargas SET IdSolicitud = ? WHERE IdDescarga = " + idDescarga,
-                DescargaMasiva.GenerarSolicitud(certificado, token, idDescarga));
+                // The request the monitor verifies is made as frmNuevaDescarga makes it.
+                DescargaMasiva.Pfx = File.ReadAllBytes(Archivos.Pfx(Rfc, "clave"));
+                DescargaMasiva.Password = "clave";
+                DescargaMasiva.RfcSolicitante = Rfc;
+                DescargaMasiva.RfcEmisor = Rfc;
+                DescargaMasiva.RfcReceptor = "";
+                DescargaMasiva.FechaInicial = "2024-03-10";
+                DescargaMasiva.FechaFinal = "2024-03-11";
+                var certificado = DescargaMasiva.ObtenerCertificado();
+                string token = "WRAP access_token=\"" + System.Web.HttpUtility.UrlDecode(DescargaMasiva.ObtenerToken(certificado)) + "\"";
+                ConexionBD.EjecutarParametros("UPDATE Descargas SET IdSolicitud = ? WHERE IdDescarga = " + idDescarga,
+                    DescargaMasiva.GenerarSolicitud(certificado, token, idDescarga));
 
-            var ventana = new Form();
-            ventana.Show();
-            var monitor = new MonitorDescargasPendientes { RetardoInicialMs = 0, IntervaloMs = System.Threading.Timeout.Infinite };
-            int completada = 0;
-            monitor.DescargaCompletada += id => completada = id;
-            monitor.Iniciar(ventana);
-            Assert.True(Entorno.Esperar(() => completada != 0, 60));
-            monitor.Detener();
-            ventana.Close();
+                var ventana = new Form();
+                ventana.Show();
+                var monitor = new MonitorDescargasPendientes { RetardoInicialMs = 0, IntervaloMs = System.Threading.Timeout.Infinite };
+                int completada = 0;
+                monitor.DescargaCompletada += id => completada = id;
+                monitor.Iniciar(ventana);
+                Assert.True(Entorno.Esperar(() => completada != 0, 60));
+                monitor.Detener();
+                ventana.Close();
 
-            Assert.Equal(idDescarga, completada);
-            Assert.Equal("5", Campo(idDescarga, "IdEstatusDescarga"));
-            Assert.Equal("3", Campo(idDescarga, "EstadoSolicitud"));
-            Assert.NotEqual("", Campo(idDescarga, "UltimaVerificacion"));
-            string carpeta = Path.Combine(ConexionBD.GetValor("Select Carpeta from Perfiles where IdPerfil = " + idPerfil), "2024-03-10_2024-03-11_" + Rfc);
-            Assert.Equal(2, Directory.GetFiles(carpeta, "AAAAAAAA-*.xml").Length);
+                Assert.Equal(idDescarga, completada);
+                Assert.Equal("5", Campo(idDescarga, "IdEstatusDescarga"));
+                Assert.Equal("3", Campo(idDescarga, "EstadoSolicitud"));
+                Assert.NotEqual("", Campo(idDescarga, "UltimaVerificacion"));
+                string carpeta = Path.Combine(ConexionBD.GetValor("Select Carpeta from Perfiles where IdPerfil = " + idPerfil), "2024-03-10_2024-03-11_" + Rfc);
+                Assert.Equal(2, Directory.GetFiles(carpeta, "AAAAAAAA-*.xml").Length);
+            });
         }
 
         [Fact]
         public void Los_rechazos_del_SAT_llegan_al_registro_y_al_usuario()
         {
-            // A request whose final date comes before the initial one.
-            int idPerfil = Entorno.Perfil(Rfc);
-            frmNuevaDescarga frm = Descargar(idPerfil, "2024-03-31", "2024-03-01");
-            Assert.Equal(3, frm.TipoAlert);
-            Assert.StartsWith("El SAT rechazó la operación: El SAT rechazó la solicitud [301]", frm.Mensaje);
-            Assert.Equal("2", Campo(frm.IdDescarga, "IdEstatusDescarga"));
-            Assert.Contains("fecha final", Campo(frm.IdDescarga, "Mensaje"));
+            Entorno.EnUI(() =>
+            {
+                // A request whose final date comes before the initial one.
+                int idPerfil = Entorno.Perfil(Rfc);
+                frmNuevaDescarga frm = Descargar(idPerfil, "2024-03-31", "2024-03-01");
+                Assert.Equal(3, frm.TipoAlert);
+                Assert.StartsWith("El SAT rechazó la operación: El SAT rechazó la solicitud [301]", frm.Mensaje);
+                Assert.Equal("2", Campo(frm.IdDescarga, "IdEstatusDescarga"));
+                Assert.Contains("fecha final", Campo(frm.IdDescarga, "Mensaje"));
 
-            // A period without CFDI: the verification answers EstadoSolicitud 5.
-            frm = Descargar(idPerfil, "2023-01-01", "2023-01-31");
-            Assert.StartsWith("El SAT rechazó la operación: El SAT rechazó la verificación [5000/5/5004]", frm.Mensaje);
-            Assert.Equal("2", Campo(frm.IdDescarga, "IdEstatusDescarga"));
-            Assert.Equal("5", Campo(frm.IdDescarga, "EstadoSolicitud"));
-            Assert.Equal("No se encontró la información", Campo(frm.IdDescarga, "Mensaje"));
+                // A period without CFDI: the verification answers EstadoSolicitud 5.
+                frm = Descargar(idPerfil, "2023-01-01", "2023-01-31");
+                Assert.StartsWith("El SAT rechazó la operación: El SAT rechazó la verificación [5000/5/5004]", frm.Mensaje);
+                Assert.Equal("2", Campo(frm.IdDescarga, "IdEstatusDescarga"));
+                Assert.Equal("5", Campo(frm.IdDescarga, "EstadoSolicitud"));
+                Assert.Equal("No se encontró la información", Campo(frm.IdDescarga, "Mensaje"));
 
-            // A wrong PFX password.
-            frm = Descargar(Entorno.Perfil(Rfc, "otra"), "2024-03-01", "2024-03-31");
-            Assert.Equal(3, frm.TipoAlert);
-            Assert.StartsWith("Error inesperado: ", frm.Mensaje);
+                // A wrong PFX password.
+                frm = Descargar(Entorno.Perfil(Rfc, "otra"), "2024-03-01", "2024-03-31");
+                Assert.Equal(3, frm.TipoAlert);
+                Assert.StartsWith("Error inesperado: ", frm.Mensaje);
 
-            // The server down.
-            Entorno.Detener();
-            frm = Descargar(idPerfil, "2024-03-01", "2024-03-31");
-            Assert.StartsWith("Error de conexión con el SAT: ", frm.Mensaje);
-            Entorno.Servidor("--paquete", "2");
+                // The server down.
+                Entorno.Detener();
+                frm = Descargar(idPerfil, "2024-03-01", "2024-03-31");
+                Assert.StartsWith("Error de conexión con el SAT: ", frm.Mensaje);
+                Entorno.Servidor("--paquete", "2");
+            });
         }
 
         [Fact]
         public void GuardarSolicitud_renombra_por_UUID_y_quita_los_que_no_lo_tienen()
         {
-            string origen = Path.Combine(Entorno.Raiz, "zip-" + Guid.NewGuid().ToString("N"));
-            Archivos.Cfdi(origen, "minuscula", "4.0", "I", Rfc, Cliente, "2024-03-10T10:00:00", "1.00", "bbbbbbbb-0000-4000-8000-000000000001");
-            Archivos.Cfdi(origen, "BBBBBBBB-0000-4000-8000-000000000002", "4.0", "I", Rfc, Cliente, "2024-03-10T10:00:00", "1.00", "BBBBBBBB-0000-4000-8000-000000000002");
-            Archivos.Cfdi(origen, "bbbbbbbb-0000-4000-8000-000000000003", "4.0", "I", Rfc, Cliente, "2024-03-10T10:00:00", "1.00", "bbbbbbbb-0000-4000-8000-000000000003");
-            File.WriteAllText(Path.Combine(origen, "roto.xml"), "<no es xml");
-            string zip = origen + ".zip";
-            ZipFile.CreateFromDirectory(origen, zip);
+            Entorno.EnUI(() =>
+            {
+                string origen = Path.Combine(Entorno.Raiz, "zip-" + Guid.NewGuid().ToString("N"));
+                Archivos.Cfdi(origen, "minuscula", "4.0", "I", Rfc, Cliente, "2024-03-10T10:00:00", "1.00", "bbbbbbbb-0000-4000-8000-000000000001");
+                Archivos.Cfdi(origen, "BBBBBBBB-0000-4000-8000-000000000002", "4.0", "I", Rfc, Cliente, "2024-03-10T10:00:00", "1.00", "BBBBBBBB-0000-4000-8000-000000000002");
+                Archivos.Cfdi(origen, "bbbbbbbb-0000-4000-8000-000000000003", "4.0", "I", Rfc, Cliente, "2024-03-10T10:00:00", "1.00", "bbbbbbbb-0000-4000-8000-000000000003");
+                File.WriteAllText(Path.Combine(origen, "roto.xml"), "<no es xml");
+                string zip = origen + ".zip";
+                ZipFile.CreateFromDirectory(origen, zip);
 
-            DescargaMasiva.RutaDestino = Path.Combine(Entorno.Raiz, "destino-" + Guid.NewGuid().ToString("N"));
-            DescargaMasiva.FechaInicial = "2024-03-01";
-            DescargaMasiva.FechaFinal = "2024-03-31";
-            DescargaMasiva.RfcEmisor = Rfc;
-            DescargaMasiva.RfcReceptor = Cliente;
-            DescargaMasiva.GuardarSolicitud("P_01", Convert.ToBase64String(File.ReadAllBytes(zip)));
+                DescargaMasiva.RutaDestino = Path.Combine(Entorno.Raiz, "destino-" + Guid.NewGuid().ToString("N"));
+                DescargaMasiva.FechaInicial = "2024-03-01";
+                DescargaMasiva.FechaFinal = "2024-03-31";
+                DescargaMasiva.RfcEmisor = Rfc;
+                DescargaMasiva.RfcReceptor = Cliente;
+                DescargaMasiva.GuardarSolicitud("P_01", Convert.ToBase64String(File.ReadAllBytes(zip)));
 
-            string carpeta = Path.Combine(DescargaMasiva.RutaDestino, "2024-03-01_2024-03-31_" + Cliente);
-            Assert.Equal(new[] { "BBBBBBBB-0000-4000-8000-000000000001.xml", "BBBBBBBB-0000-4000-8000-000000000002.xml", "BBBBBBBB-0000-4000-8000-000000000003.xml" },
-                Directory.GetFiles(carpeta).Select(Path.GetFileName).OrderBy(a => a).ToArray());
-            Assert.False(File.Exists(Path.Combine(DescargaMasiva.RutaDestino, "P_01.zip")));
-            Assert.Throws<ArgumentNullException>(() => DescargaMasiva.GuardarSolicitud("P_02", " "));
+                string carpeta = Path.Combine(DescargaMasiva.RutaDestino, "2024-03-01_2024-03-31_" + Cliente);
+                Assert.Equal(new[] { "BBBBBBBB-0000-4000-8000-000000000001.xml", "BBBBBBBB-0000-4000-8000-000000000002.xml", "BBBBBBBB-0000-4000-8000-000000000003.xml" },
+                    Directory.GetFiles(carpeta).Select(Path.GetFileName).OrderBy(a => a).ToArray());
+                Assert.False(File.Exists(Path.Combine(DescargaMasiva.RutaDestino, "P_01.zip")));
+                Assert.Throws<ArgumentNullException>(() => DescargaMasiva.GuardarSolicitud("P_02", " "));
+            });
         }
 
         [Fact]
         public void ExtraerIdsPaquetes_con_uno_y_con_varios()
         {
-            MethodInfo formulario = typeof(frmNuevaDescarga).GetMethod("ExtraerIdsPaquetes", BindingFlags.NonPublic | BindingFlags.Instance);
-            MethodInfo monitor = typeof(MonitorDescargasPendientes).GetMethod("ExtraerIdsPaquetes", BindingFlags.NonPublic | BindingFlags.Static);
-            using (var frm = new frmNuevaDescarga())
+            Entorno.EnUI(() =>
             {
-                Assert.Equal(new List<string> { "A_01" }, formulario.Invoke(frm, new object[] { "<IdsPaquetes>A_01</IdsPaquetes>" }));
-                Assert.Equal(new List<string> { "A_01", "A_02" }, formulario.Invoke(frm, new object[] { "<IdsPaquetes>A_01</IdsPaquetes><IdsPaquetes> </IdsPaquetes><IdsPaquetes>A_02</IdsPaquetes>" }));
-                Assert.Equal(new List<string> { "sin xml" }, formulario.Invoke(frm, new object[] { "sin xml" }));
-            }
-            Assert.Equal(new List<string> { "A_01", "A_02" }, monitor.Invoke(null, new object[] { "<IdsPaquetes>A_01</IdsPaquetes><IdsPaquetes>A_02</IdsPaquetes>" }));
+                MethodInfo formulario = typeof(frmNuevaDescarga).GetMethod("ExtraerIdsPaquetes", BindingFlags.NonPublic | BindingFlags.Instance);
+                MethodInfo monitor = typeof(MonitorDescargasPendientes).GetMethod("ExtraerIdsPaquetes", BindingFlags.NonPublic | BindingFlags.Static);
+                using (var frm = new frmNuevaDescarga())
+                {
+                    Assert.Equal(new List<string> { "A_01" }, formulario.Invoke(frm, new object[] { "<IdsPaquetes>A_01</IdsPaquetes>" }));
+                    Assert.Equal(new List<string> { "A_01", "A_02" }, formulario.Invoke(frm, new object[] { "<IdsPaquetes>A_01</IdsPaquetes><IdsPaquetes> </IdsPaquetes><IdsPaquetes>A_02</IdsPaquetes>" }));
+                    Assert.Equal(new List<string> { "sin xml" }, formulario.Invoke(frm, new object[] { "sin xml" }));
+                }
+                Assert.Equal(new List<string> { "A_01", "A_02" }, monitor.Invoke(null, new object[] { "<IdsPaquetes>A_01</IdsPaquetes><IdsPaquetes>A_02</IdsPaquetes>" }));
+            });
         }
     }
 }
