@@ -1,0 +1,175 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using DataAccessTemplate.WinForms;
+using SistemaDescargaMasiva;
+using Xunit;
+
+namespace ImportaXML.Tests
+{
+    public class FormasTests
+    {
+        public FormasTests()
+        {
+            Entorno.Preparar();
+            Entorno.Servidor();
+        }
+
+        private static void Escribir(Form forma, string caja, string texto)
+        {
+            Entorno.Control<TextBox>(forma, caja).Text = texto;
+        }
+
+        /// <summary>Answers the next question with its first button.</summary>
+        private static void ResponderSi()
+        {
+            var reloj = new Timer { Interval = 100 };
+            reloj.Tick += (s, e) =>
+            {
+                frmQuestion pregunta = Application.OpenForms.OfType<frmQuestion>().FirstOrDefault();
+                if (pregunta == null) return;
+                reloj.Dispose();
+                pregunta.Controls.OfType<Button>().First(b => b.Text == "Sí").PerformClick();
+            };
+            reloj.Start();
+        }
+
+        [Fact]
+        public void Perfiles_alta_edicion_baja_y_campo_obligatorio()
+        {
+            Entorno.EnUI(() =>
+            {
+                using (var perfiles = new frmPerfiles())
+                {
+                    perfiles.Show();
+                    DataGridView grid = Entorno.Control<DataGridView>(perfiles, "dgvPerfiles");
+
+                    Entorno.Clic(perfiles, "btnNuevo");
+                    Escribir(perfiles, "txtNombre", "Perfil de prueba");
+                    Escribir(perfiles, "txtRFC", "PER010101AAA");
+                    Escribir(perfiles, "txtPFX", "/tmp/per.pfx");
+                    Escribir(perfiles, "txtCarpeta", "/tmp/per");
+                    Entorno.Clic(perfiles, "btnGuardar");
+                    Assert.Contains("Falta capturar: Contraseña", Entorno.Alertas());
+                    Assert.Equal("", ConexionBD.GetValor("Select IdPerfil from Perfiles where RFC = 'PER010101AAA'"));
+
+                    Escribir(perfiles, "txtPassword", "secreta");
+                    Entorno.Clic(perfiles, "btnGuardar");
+                    string id = ConexionBD.GetValor("Select IdPerfil from Perfiles where RFC = 'PER010101AAA'");
+                    Assert.NotEqual("", id);
+                    Assert.Equal("secreta", ConexionBD.GetValor("Select [Password] from Perfiles where IdPerfil = " + id));
+                    DataGridViewRow fila = grid.Rows.Cast<DataGridViewRow>().Single(r => Convert.ToString(r.Cells["IdPerfil"].Value) == id);
+
+                    // Edit: pick the row in the grid, change it, save.
+                    Entorno.Clic(perfiles, "btnNuevo");
+                    perfiles.GetType().GetMethod("dgvPerfiles_CellClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(perfiles, new object[] { grid, new DataGridViewCellEventArgs(1, fila.Index) });
+                    Assert.Equal("secreta", Entorno.Control<TextBox>(perfiles, "txtPassword").Text);
+                    Escribir(perfiles, "txtNombre", "Perfil editado");
+                    Entorno.Clic(perfiles, "btnGuardar");
+                    Assert.Equal("Perfil editado", ConexionBD.GetValor("Select Nombre from Perfiles where IdPerfil = " + id));
+                    Assert.Equal("1", ConexionBD.GetValor("Select Count(*) from Perfiles where RFC = 'PER010101AAA'"));
+                    Assert.Contains(grid.Rows.Cast<DataGridViewRow>(), r => Convert.ToString(r.Cells["Nombre"].Value) == "Perfil editado");
+
+                    // DescargasXML's profile selector reads the same table.
+                    Assert.Contains(ConexionBD.AbrirTabla("Select IdPerfil as Id, RFC, Nombre from Perfiles").Rows.Cast<DataRow>(),
+                        r => Convert.ToString(r["Nombre"]) == "Perfil editado");
+
+                    ResponderSi();
+                    Entorno.Clic(perfiles, "btnEliminar");
+                    Assert.Equal("", ConexionBD.GetValor("Select IdPerfil from Perfiles where IdPerfil = " + id));
+                    Assert.DoesNotContain(grid.Rows.Cast<DataGridViewRow>(), r => Convert.ToString(r.Cells["IdPerfil"].Value) == id);
+                }
+            });
+        }
+
+        [Fact]
+        public void Configuracion_de_datos_se_guarda_y_la_activacion_la_lee()
+        {
+            Entorno.EnUI(() =>
+            {
+                using (var utilerias = new frmUtilerias())
+                {
+                    utilerias.Show();
+                    Escribir(utilerias, "txtNombre", "Cliente Uno");
+                    Escribir(utilerias, "txtCorreo", "");
+                    Entorno.Clic(utilerias, "btnGuardar");
+                    Assert.Contains("Falta capturar: Correo", Entorno.Alertas());
+                    Escribir(utilerias, "txtCorreo", "uno@example.com");
+                    Entorno.Clic(utilerias, "btnGuardar");
+                    Assert.Equal(DialogResult.OK, utilerias.DialogResult);
+                }
+                using (var activar = new frmActivarSW())
+                {
+                    activar.Show();
+                    Assert.Equal("Cliente Uno", Entorno.Control<TextBox>(activar, "txtNombre").Text);
+                    Assert.Equal("uno@example.com", Entorno.Control<TextBox>(activar, "txtEmail").Text);
+                }
+                ConexionBD.Ejecutar("Update Datos set Nombre = '', Correo = '' where Id = 1");
+            });
+        }
+
+        [Fact]
+        public void Resultados_muestra_las_descargas_del_perfil_y_cambia_de_perfil()
+        {
+            Entorno.EnUI(() =>
+            {
+                int uno = Entorno.Perfil("RES010101AAA");
+                int dos = Entorno.Perfil("RES020202BBB");
+                for (int estatus = 1; estatus <= 5; estatus++)
+                    ConexionBD.Ejecutar("INSERT INTO Descargas (IdPerfil, FechaSolicitud, FechaInicio, FechaFin, RFCEmisor, RFCReceptor, IdEstatusDescarga, Mensaje) VALUES ("
+                        + uno + ", '2024-04-0" + estatus + " 10:00:00', '2024-03-01', '2024-03-31', 'RES010101AAA', '', " + estatus + ", 'm" + estatus + "')");
+                ConexionBD.Ejecutar("INSERT INTO Descargas (IdPerfil, FechaSolicitud, IdEstatusDescarga) VALUES (" + dos + ", '2024-05-01 10:00:00', 3)");
+
+                using (var resultados = new frmResultados { IdPerfil = uno })
+                {
+                    resultados.Show();
+                    DataGridView grid = Entorno.Control<DataGridView>(resultados, "dgvDescargas");
+                    Assert.Equal(new[] { "Descargada", "Paquetes listos", "Solicitada", "Rechazada", "Token obtenido" },
+                        grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["Estatus"].Value).ToArray());
+                    Assert.Equal("01/03/2024 - 31/03/2024", grid.Rows[0].Cells["Periodo"].Value);
+                    Assert.Equal("m2", grid.Rows[3].Cells["Mensaje SAT"].Value);
+
+                    resultados.CambiarPerfil(dos);
+                    Assert.Single(grid.Rows.Cast<DataGridViewRow>());
+                    Assert.Equal("Solicitada", grid.Rows[0].Cells["Estatus"].Value);
+
+                    // The monitor's finished download shows on the next refresh.
+                    ConexionBD.Ejecutar("Update Descargas set IdEstatusDescarga = 5, FechaDescarga = Now() where IdPerfil = " + dos);
+                    resultados.ActualizarTabla();
+                    Assert.Equal("Descargada", grid.Rows[0].Cells["Estatus"].Value);
+                    Assert.NotEqual("", grid.Rows[0].Cells["Descarga"].Value);
+                }
+            });
+        }
+
+        [Fact]
+        public void Nueva_descarga_desde_resultados_termina_en_el_mensaje_de_licencia()
+        {
+            Entorno.EnUI(() =>
+            {
+                int perfil = Entorno.Perfil("RES030303CCC");
+                using (var resultados = new frmResultados { IdPerfil = perfil })
+                {
+                    resultados.Show();
+                    // The dialog's DESCARGAR runs the licence check, which the stand-in refuses.
+                    var reloj = new Timer { Interval = 200 };
+                    reloj.Tick += (s, e) =>
+                    {
+                        frmNuevaDescarga nueva = Application.OpenForms.OfType<frmNuevaDescarga>().FirstOrDefault();
+                        if (nueva == null) return;
+                        reloj.Dispose();
+                        Assert.Equal(perfil, nueva.IdPerfil);
+                        Entorno.Clic(nueva, "btnDescargar");
+                        nueva.Close();
+                    };
+                    reloj.Start();
+                    Entorno.Clic(resultados, "btnNuevaDescarga");
+                    Assert.Contains("La licencia de este software no se ha registrado o ha caducado. Reactive la licencia.", Entorno.Alertas());
+                    Assert.Equal("0", ConexionBD.GetValor("Select Count(*) from Descargas where IdPerfil = " + perfil));
+                }
+            });
+        }
+    }
+}
