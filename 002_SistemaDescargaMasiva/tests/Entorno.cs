@@ -37,6 +37,7 @@ namespace ImportaXML.Tests
             libre.Start();
             Puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
             libre.Stop();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Detener();
             Environment.SetEnvironmentVariable("URL_SAT_AUTENTICACION", Url + "Autenticacion/Autenticacion.svc");
             Environment.SetEnvironmentVariable("URL_SAT_SOLICITUD", Url + "SolicitaDescargaService.svc");
             Environment.SetEnvironmentVariable("URL_SAT_VERIFICACION", Url + "VerificaSolicitudDescargaService.svc");

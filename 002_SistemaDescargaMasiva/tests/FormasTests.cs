@@ -21,10 +21,14 @@ namespace ImportaXML.Tests
             Entorno.Control<TextBox>(forma, caja).Text = texto;
         }
 
+        /// <summary>The timers of the run, held so that the collector leaves them running.</summary>
+        private static readonly System.Collections.Generic.List<Timer> Relojes = new System.Collections.Generic.List<Timer>();
+
         /// <summary>Answers the next question with its first button.</summary>
         private static void ResponderSi()
         {
             var reloj = new Timer { Interval = 100 };
+            Relojes.Add(reloj);
             reloj.Tick += (s, e) =>
             {
                 frmQuestion pregunta = Application.OpenForms.OfType<frmQuestion>().FirstOrDefault();
@@ -154,18 +158,21 @@ namespace ImportaXML.Tests
                 {
                     resultados.Show();
                     // The dialog's DESCARGAR runs the licence check, which the stand-in refuses.
+                    int visto = 0;
                     var reloj = new Timer { Interval = 200 };
+                    Relojes.Add(reloj);
                     reloj.Tick += (s, e) =>
                     {
                         frmNuevaDescarga nueva = Application.OpenForms.OfType<frmNuevaDescarga>().FirstOrDefault();
                         if (nueva == null) return;
                         reloj.Dispose();
-                        Assert.Equal(perfil, nueva.IdPerfil);
-                        Entorno.Clic(nueva, "btnDescargar");
-                        nueva.Close();
+                        visto = nueva.IdPerfil;
+                        try { Entorno.Clic(nueva, "btnDescargar"); }
+                        finally { nueva.Close(); }
                     };
                     reloj.Start();
                     Entorno.Clic(resultados, "btnNuevaDescarga");
+                    Assert.Equal(perfil, visto);
                     Assert.Contains("La licencia de este software no se ha registrado o ha caducado. Reactive la licencia.", Entorno.Alertas());
                     Assert.Equal("0", ConexionBD.GetValor("Select Count(*) from Descargas where IdPerfil = " + perfil));
                 }
