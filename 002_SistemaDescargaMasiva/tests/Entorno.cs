@@ -37,7 +37,6 @@ namespace ImportaXML.Tests
             libre.Start();
             Puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
             libre.Stop();
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => Detener();
             Environment.SetEnvironmentVariable("URL_SAT_AUTENTICACION", Url + "Autenticacion/Autenticacion.svc");
             Environment.SetEnvironmentVariable("URL_SAT_SOLICITUD", Url + "SolicitaDescargaService.svc");
             Environment.SetEnvironmentVariable("URL_SAT_VERIFICACION", Url + "VerificaSolicitudDescargaService.svc");
@@ -60,7 +59,7 @@ namespace ImportaXML.Tests
             Detener();
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Servidores.exe");
             _servidor = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + Puerto + " \"" + CarpetaCfdi + "\" --cancelados \""
-                + Cancelados + "\" --actualizaciones \"" + CarpetaActualizaciones + "\" " + string.Join(" ", opciones))
+                + Cancelados + "\" --actualizaciones \"" + CarpetaActualizaciones + "\" --padre " + Process.GetCurrentProcess().Id + " " + string.Join(" ", opciones))
             { UseShellExecute = false, RedirectStandardOutput = true });
             _servidor.OutputDataReceived += (s, e) => { };
             _servidor.BeginOutputReadLine();

@@ -3,7 +3,7 @@
 // (ConsultaCFDIService), the licence server and the update server. One HttpListener on 127.0.0.1.
 //
 //   mono Servidores.exe PUERTO CARPETA_CFDI [--paquete N] [--en-proceso N] [--cancelados ARCHIVO]
-//                       [--actualizaciones CARPETA]
+//                       [--actualizaciones CARPETA] [--padre PID]
 //
 // The SAT services do the real work on the folder of CFDI XML files: every envelope's digest and
 // RSA-SHA1 signature are checked against the certificate it carries, a token is issued for that
@@ -63,7 +63,7 @@ namespace Servidores
         {
             if (args.Length < 2)
             {
-                Console.Error.WriteLine("uso: Servidores.exe PUERTO CARPETA_CFDI [--paquete N] [--en-proceso N] [--cancelados ARCHIVO] [--actualizaciones CARPETA]");
+                Console.Error.WriteLine("uso: Servidores.exe PUERTO CARPETA_CFDI [--paquete N] [--en-proceso N] [--cancelados ARCHIVO] [--actualizaciones CARPETA] [--padre PID]");
                 return 2;
             }
             _carpeta = args[1];
@@ -75,6 +75,11 @@ namespace Servidores
                     case "--en-proceso": _enProceso = int.Parse(args[i + 1]); break;
                     case "--cancelados": _cancelados = args[i + 1]; break;
                     case "--actualizaciones": _actualizaciones = args[i + 1]; break;
+                    case "--padre":
+                        // Ends with the process that started it (the tests).
+                        var padre = System.Diagnostics.Process.GetProcessById(int.Parse(args[i + 1]));
+                        new System.Threading.Thread(() => { padre.WaitForExit(); Environment.Exit(0); }) { IsBackground = true }.Start();
+                        break;
                 }
             }
 
