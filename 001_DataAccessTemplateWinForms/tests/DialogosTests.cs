@@ -67,13 +67,13 @@ namespace DataAccessTemplate.WinForms.Tests
         {
             Ui.En(() =>
             {
-                Ui.Luego(() => Application.OpenForms.OfType<frmQuestion>().Single().Controls.OfType<Button>().Single(b => b.Text == "No").PerformClick());
+                Ui.AlAbrirse<frmQuestion>(f => f.Controls.OfType<Button>().Single(b => b.Text == "No").PerformClick());
                 Assert.Equal(1, frmQuestion.Preguntar("Título", "¿Seguro?", "Sí", "No", "Cancelar"));
 
-                Ui.Luego(() => Application.OpenForms.OfType<frmQuestion>().Single().Controls.OfType<Panel>().Single().Controls.OfType<Button>().Single().PerformClick());
+                Ui.AlAbrirse<frmQuestion>(f => f.Controls.OfType<Panel>().Single().Controls.OfType<Button>().Single().PerformClick());
                 Assert.Equal(-1, frmQuestion.Preguntar("Título", "¿Seguro?", "Sí", "No"));
 
-                Ui.Luego(() => Application.OpenForms.OfType<frmQuestion>().Single().AcceptButton.PerformClick());
+                Ui.AlAbrirse<frmQuestion>(f => f.AcceptButton.PerformClick());
                 Assert.Equal(0, frmQuestion.Preguntar("Título", "Solo aceptar"));
             });
         }
@@ -89,22 +89,23 @@ namespace DataAccessTemplate.WinForms.Tests
                 tabla.Columns.Add("Nombre");
                 tabla.Rows.Add(7, "AAA010101AAA", "Uno");
                 tabla.Rows.Add(9, "BBB010101BBB", "Dos");
+                string texto = null;
 
-                Ui.Luego(() =>
+                Ui.AlAbrirse<frmSelectItems>(forma =>
                 {
-                    var forma = Application.OpenForms.OfType<frmSelectItems>().Single();
                     var lista = forma.Controls.OfType<CheckedListBox>().Single();
-                    Assert.Equal("BBB010101BBB - Dos", lista.Items[1]);
+                    texto = (string)lista.Items[1];
                     lista.SetItemChecked(0, true);
                     lista.SetItemChecked(1, true);
                     forma.AcceptButton.PerformClick();
                 });
                 Assert.Equal(new List<object> { 9 }, frmSelectItems.Seleccionar("Seleccione un Perfil", tabla, new[] { "RFC", "Nombre" }, false, false));
+                Assert.Equal("BBB010101BBB - Dos", texto);
 
-                Ui.Luego(() => Application.OpenForms.OfType<frmSelectItems>().Single().AcceptButton.PerformClick());
+                Ui.AlAbrirse<frmSelectItems>(f => f.AcceptButton.PerformClick());
                 Assert.Equal(new List<object> { 7, 9 }, frmSelectItems.Seleccionar("Todos", tabla, new[] { "RFC" }, true, true));
 
-                Ui.Luego(() => Application.OpenForms.OfType<frmSelectItems>().Single().CancelButton.PerformClick());
+                Ui.AlAbrirse<frmSelectItems>(f => f.CancelButton.PerformClick());
                 Assert.Empty(frmSelectItems.Seleccionar("Cancelar", tabla, new[] { "RFC" }, false, false));
             });
         }

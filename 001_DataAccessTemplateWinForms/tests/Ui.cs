@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -50,20 +51,24 @@ namespace DataAccessTemplate.WinForms.Tests
             return true;
         }
 
-        /// <summary>The timers of the run, held so that the collector leaves them running.</summary>
-        private static readonly System.Collections.Generic.List<System.Windows.Forms.Timer> Relojes = new System.Collections.Generic.List<System.Windows.Forms.Timer>();
-
-        /// <summary>Runs accion on the next tick of the message loop, while a modal dialog waits.</summary>
-        public static void Luego(Action accion)
+        /// <summary>
+        /// When a window of type T opens (a modal dialog, whose own loop then runs), runs accion
+        /// on it through that loop.
+        /// </summary>
+        public static void AlAbrirse<T>(Action<T> accion) where T : Form
         {
-            var reloj = new System.Windows.Forms.Timer { Interval = 100 };
-            Relojes.Add(reloj);
-            reloj.Tick += (s, e) =>
+            new Thread(() =>
             {
-                reloj.Dispose();
-                accion();
-            };
-            reloj.Start();
+                for (int i = 0; i < 600; i++)
+                {
+                    Thread.Sleep(50);
+                    T forma = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.IsHandleCreated);
+                    if (forma == null)
+                        continue;
+                    forma.BeginInvoke(new Action(() => accion(forma)));
+                    return;
+                }
+            }) { IsBackground = true }.Start();
         }
     }
 }

@@ -21,7 +21,6 @@ namespace SistemaDescargaMasiva
         private System.ComponentModel.IContainer components = null;
         private Panel pnlHeader;
         private Label lblTitle;
-        private Button cmdCerrar;
         private DataGridView dgvPerfiles;
         private Panel pnlDatos;
         private TextBox txtNombre;
@@ -175,8 +174,6 @@ namespace SistemaDescargaMasiva
                 frm.ShowDialog(this);
         }
 
-        private void cmdCerrar_Click(object sender, EventArgs e) { this.Close(); }
-
         protected override void OnPaint(PaintEventArgs e)
         {
             ControlPaint.DrawBorder(e.Graphics, ClientRectangle,
@@ -217,65 +214,11 @@ namespace SistemaDescargaMasiva
             return caja;
         }
 
-        private Button CrearBoton(string texto, string nombre, Point posicion, Color fondo, EventHandler clic)
-        {
-            var boton = new Button
-            {
-                BackColor = fondo,
-                Cursor = Cursors.Hand,
-                FlatStyle = FlatStyle.Flat,
-                Font = new Font("Tahoma", 9F, FontStyle.Bold),
-                ForeColor = SystemColors.ButtonFace,
-                Location = posicion,
-                Name = nombre,
-                Size = new Size(texto.Length > 3 ? 120 : 30, 26),
-                Text = texto,
-                UseVisualStyleBackColor = false
-            };
-            boton.FlatAppearance.BorderSize = 0;
-            boton.Click += clic;
-            return boton;
-        }
-
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
             this.SuspendLayout();
-            // 
-            // pnlHeader
-            // 
-            this.lblTitle = new Label
-            {
-                BackColor = Color.FromArgb(23, 34, 59),
-                Font = new Font("Tahoma", 12F, FontStyle.Bold),
-                ForeColor = Color.White,
-                Location = new Point(0, 0),
-                Name = "lblTitle",
-                Padding = new Padding(8, 0, 0, 0),
-                Size = new Size(170, 30),
-                Text = "Perfiles",
-                TextAlign = ContentAlignment.MiddleLeft
-            };
-            this.cmdCerrar = new Button
-            {
-                Anchor = AnchorStyles.Top | AnchorStyles.Right,
-                BackColor = Color.Maroon,
-                FlatStyle = FlatStyle.Flat,
-                Font = new Font("Webdings", 18F),
-                ForeColor = Color.White,
-                Location = new Point(690, 0),
-                Margin = new Padding(0),
-                Name = "cmdCerrar",
-                Size = new Size(30, 30),
-                TabStop = false,
-                Text = "r",
-                UseVisualStyleBackColor = false
-            };
-            this.cmdCerrar.FlatAppearance.BorderSize = 0;
-            this.cmdCerrar.Click += new EventHandler(this.cmdCerrar_Click);
-            this.pnlHeader = new Panel { BackColor = Color.FromArgb(39, 57, 83), Dock = DockStyle.Top, Name = "pnlHeader", Size = new Size(720, 30) };
-            this.pnlHeader.Controls.Add(this.lblTitle);
-            this.pnlHeader.Controls.Add(this.cmdCerrar);
+            this.pnlHeader = Encabezado.Crear(this, "Perfiles", 170, 720, out this.lblTitle);
             // 
             // dgvPerfiles
             // 
@@ -314,12 +257,12 @@ namespace SistemaDescargaMasiva
             this.txtPassword = AgregarCampo("Contraseña", "txtPassword", 102, 160);
             this.txtPassword.UseSystemPasswordChar = true;
             this.txtCarpeta = AgregarCampo("Carpeta", "txtCarpeta", 132, 400);
-            this.btnPFX = CrearBoton("...", "btnPFX", new Point(540, 70), Color.FromArgb(42, 66, 98), this.btnPFX_Click);
-            this.btnCarpeta = CrearBoton("...", "btnCarpeta", new Point(540, 130), Color.FromArgb(42, 66, 98), this.btnCarpeta_Click);
-            this.btnNuevo = CrearBoton("NUEVO", "btnNuevo", new Point(20, 168), Color.FromArgb(42, 66, 98), this.btnNuevo_Click);
-            this.btnGuardar = CrearBoton("GUARDAR", "btnGuardar", new Point(150, 168), Color.FromArgb(39, 174, 96), this.btnGuardar_Click);
-            this.btnEliminar = CrearBoton("ELIMINAR", "btnEliminar", new Point(280, 168), Color.Maroon, this.btnEliminar_Click);
-            this.btnActivarRFC = CrearBoton("Activar RFC", "btnActivarRFC", new Point(580, 168), Color.FromArgb(42, 66, 98), this.btnActivarRFC_Click);
+            this.btnPFX = Encabezado.Boton("...", "btnPFX", new Rectangle(540, 70, 30, 26), Color.FromArgb(42, 66, 98), this.btnPFX_Click);
+            this.btnCarpeta = Encabezado.Boton("...", "btnCarpeta", new Rectangle(540, 130, 30, 26), Color.FromArgb(42, 66, 98), this.btnCarpeta_Click);
+            this.btnNuevo = Encabezado.Boton("NUEVO", "btnNuevo", new Rectangle(20, 168, 120, 26), Color.FromArgb(42, 66, 98), this.btnNuevo_Click);
+            this.btnGuardar = Encabezado.Boton("GUARDAR", "btnGuardar", new Rectangle(150, 168, 120, 26), Color.FromArgb(39, 174, 96), this.btnGuardar_Click);
+            this.btnEliminar = Encabezado.Boton("ELIMINAR", "btnEliminar", new Rectangle(280, 168, 120, 26), Color.Maroon, this.btnEliminar_Click);
+            this.btnActivarRFC = Encabezado.Boton("Activar RFC", "btnActivarRFC", new Rectangle(580, 168, 120, 26), Color.FromArgb(42, 66, 98), this.btnActivarRFC_Click);
             this.btnGuardar.Image = Properties.Resources.Editar;
             this.btnGuardar.ImageAlign = ContentAlignment.MiddleLeft;
             this.btnEliminar.Image = Properties.Resources.Eliminar;

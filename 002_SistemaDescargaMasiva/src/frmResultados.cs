@@ -21,7 +21,6 @@ namespace SistemaDescargaMasiva
         private System.ComponentModel.IContainer components = null;
         private Panel pnlHeader;
         private Label lblTitle;
-        private Button cmdCerrar;
         private DataGridView dgvDescargas;
         private Panel pnlAcciones;
         private Button btnNuevaDescarga;
@@ -110,8 +109,6 @@ namespace SistemaDescargaMasiva
             ActualizarTabla();
         }
 
-        private void cmdCerrar_Click(object sender, EventArgs e) { this.Close(); }
-
         protected override void OnPaint(PaintEventArgs e)
         {
             ControlPaint.DrawBorder(e.Graphics, ClientRectangle,
@@ -131,41 +128,7 @@ namespace SistemaDescargaMasiva
         {
             this.components = new System.ComponentModel.Container();
             this.SuspendLayout();
-            // 
-            // pnlHeader
-            // 
-            this.lblTitle = new Label
-            {
-                BackColor = Color.FromArgb(23, 34, 59),
-                Font = new Font("Tahoma", 12F, FontStyle.Bold),
-                ForeColor = Color.White,
-                Location = new Point(0, 0),
-                Name = "lblTitle",
-                Padding = new Padding(8, 0, 0, 0),
-                Size = new Size(400, 30),
-                Text = "Descargas",
-                TextAlign = ContentAlignment.MiddleLeft
-            };
-            this.cmdCerrar = new Button
-            {
-                Anchor = AnchorStyles.Top | AnchorStyles.Right,
-                BackColor = Color.Maroon,
-                FlatStyle = FlatStyle.Flat,
-                Font = new Font("Webdings", 18F),
-                ForeColor = Color.White,
-                Location = new Point(870, 0),
-                Margin = new Padding(0),
-                Name = "cmdCerrar",
-                Size = new Size(30, 30),
-                TabStop = false,
-                Text = "r",
-                UseVisualStyleBackColor = false
-            };
-            this.cmdCerrar.FlatAppearance.BorderSize = 0;
-            this.cmdCerrar.Click += new EventHandler(this.cmdCerrar_Click);
-            this.pnlHeader = new Panel { BackColor = Color.FromArgb(39, 57, 83), Dock = DockStyle.Top, Name = "pnlHeader", Size = new Size(900, 30) };
-            this.pnlHeader.Controls.Add(this.lblTitle);
-            this.pnlHeader.Controls.Add(this.cmdCerrar);
+            this.pnlHeader = Encabezado.Crear(this, "Descargas", 400, 900, out this.lblTitle);
             // 
             // dgvDescargas
             // 
@@ -184,24 +147,10 @@ namespace SistemaDescargaMasiva
             // 
             // pnlAcciones
             // 
-            this.btnNuevaDescarga = new Button
-            {
-                Anchor = AnchorStyles.Top | AnchorStyles.Right,
-                BackColor = Color.FromArgb(42, 66, 98),
-                Cursor = Cursors.Hand,
-                FlatStyle = FlatStyle.Flat,
-                Font = new Font("Tahoma", 9F, FontStyle.Bold),
-                ForeColor = SystemColors.ButtonFace,
-                Image = Properties.Resources.Descargar,
-                ImageAlign = ContentAlignment.MiddleLeft,
-                Location = new Point(730, 9),
-                Name = "btnNuevaDescarga",
-                Size = new Size(150, 32),
-                Text = "Nueva descarga",
-                UseVisualStyleBackColor = false
-            };
-            this.btnNuevaDescarga.FlatAppearance.BorderSize = 0;
-            this.btnNuevaDescarga.Click += new EventHandler(this.btnNuevaDescarga_Click);
+            this.btnNuevaDescarga = Encabezado.Boton("Nueva descarga", "btnNuevaDescarga", new Rectangle(730, 9, 150, 32), Color.FromArgb(42, 66, 98), this.btnNuevaDescarga_Click);
+            this.btnNuevaDescarga.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            this.btnNuevaDescarga.Image = Properties.Resources.Descargar;
+            this.btnNuevaDescarga.ImageAlign = ContentAlignment.MiddleLeft;
             this.pnlAcciones = new Panel { BackColor = Color.FromArgb(214, 223, 237), Dock = DockStyle.Bottom, Name = "pnlAcciones", Size = new Size(900, 50) };
             this.pnlAcciones.Controls.Add(this.btnNuevaDescarga);
             // 

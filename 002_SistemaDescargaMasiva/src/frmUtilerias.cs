@@ -18,7 +18,6 @@ namespace SistemaDescargaMasiva
         private System.ComponentModel.IContainer components = null;
         private Panel pnlHeader;
         private Label lblTitle;
-        private Button cmdCerrar;
         private Label lblNombre;
         private TextBox txtNombre;
         private Label lblCorreo;
@@ -77,8 +76,6 @@ namespace SistemaDescargaMasiva
             }
         }
 
-        private void cmdCerrar_Click(object sender, EventArgs e) { this.Close(); }
-
         protected override void OnPaint(PaintEventArgs e)
         {
             ControlPaint.DrawBorder(e.Graphics, ClientRectangle,
@@ -98,41 +95,7 @@ namespace SistemaDescargaMasiva
         {
             this.components = new System.ComponentModel.Container();
             this.SuspendLayout();
-            // 
-            // pnlHeader
-            // 
-            this.lblTitle = new Label
-            {
-                BackColor = Color.FromArgb(23, 34, 59),
-                Font = new Font("Tahoma", 12F, FontStyle.Bold),
-                ForeColor = Color.White,
-                Location = new Point(0, 0),
-                Name = "lblTitle",
-                Padding = new Padding(8, 0, 0, 0),
-                Size = new Size(250, 30),
-                Text = "Configuración de datos",
-                TextAlign = ContentAlignment.MiddleLeft
-            };
-            this.cmdCerrar = new Button
-            {
-                Anchor = AnchorStyles.Top | AnchorStyles.Right,
-                BackColor = Color.Maroon,
-                FlatStyle = FlatStyle.Flat,
-                Font = new Font("Webdings", 18F),
-                ForeColor = Color.White,
-                Location = new Point(430, 0),
-                Margin = new Padding(0),
-                Name = "cmdCerrar",
-                Size = new Size(30, 30),
-                TabStop = false,
-                Text = "r",
-                UseVisualStyleBackColor = false
-            };
-            this.cmdCerrar.FlatAppearance.BorderSize = 0;
-            this.cmdCerrar.Click += new EventHandler(this.cmdCerrar_Click);
-            this.pnlHeader = new Panel { BackColor = Color.FromArgb(39, 57, 83), Dock = DockStyle.Top, Name = "pnlHeader", Size = new Size(460, 30) };
-            this.pnlHeader.Controls.Add(this.lblTitle);
-            this.pnlHeader.Controls.Add(this.cmdCerrar);
+            this.pnlHeader = Encabezado.Crear(this, "Configuración de datos", 250, 460, out this.lblTitle);
             // 
             // campos
             // 
@@ -140,21 +103,7 @@ namespace SistemaDescargaMasiva
             this.txtNombre = new TextBox { BackColor = Color.FromArgb(205, 218, 234), BorderStyle = BorderStyle.FixedSingle, Font = new Font("Microsoft Sans Serif", 9.75F), Location = new Point(105, 50), Name = "txtNombre", Size = new Size(335, 22) };
             this.lblCorreo = new Label { Font = new Font("Microsoft Sans Serif", 9F, FontStyle.Bold), Location = new Point(20, 85), Size = new Size(80, 22), Text = "Correo", TextAlign = ContentAlignment.MiddleLeft };
             this.txtCorreo = new TextBox { BackColor = Color.FromArgb(205, 218, 234), BorderStyle = BorderStyle.FixedSingle, Font = new Font("Microsoft Sans Serif", 9.75F), Location = new Point(105, 85), Name = "txtCorreo", Size = new Size(335, 22) };
-            this.btnGuardar = new Button
-            {
-                BackColor = Color.FromArgb(42, 66, 98),
-                Cursor = Cursors.Hand,
-                FlatStyle = FlatStyle.Flat,
-                Font = new Font("Tahoma", 9F, FontStyle.Bold),
-                ForeColor = SystemColors.ButtonFace,
-                Location = new Point(320, 125),
-                Name = "btnGuardar",
-                Size = new Size(120, 32),
-                Text = "GUARDAR",
-                UseVisualStyleBackColor = false
-            };
-            this.btnGuardar.FlatAppearance.BorderSize = 0;
-            this.btnGuardar.Click += new EventHandler(this.btnGuardar_Click);
+            this.btnGuardar = Encabezado.Boton("GUARDAR", "btnGuardar", new Rectangle(320, 125, 120, 32), Color.FromArgb(42, 66, 98), this.btnGuardar_Click);
             // 
             // frmUtilerias
             // 

@@ -32,7 +32,6 @@ namespace SistemaDescargaMasiva
         private System.ComponentModel.IContainer components = null;
         private Panel pnlHeader;
         private Label lblTitle;
-        private Button cmdCerrar;
         private Panel pnlAcciones;
         private Button btnCarpeta;
         private Label lblCarpeta;
@@ -214,8 +213,6 @@ namespace SistemaDescargaMasiva
             return resultado;
         }
 
-        private void cmdCerrar_Click(object sender, EventArgs e) { this.Close(); }
-
         protected override void OnPaint(PaintEventArgs e)
         {
             ControlPaint.DrawBorder(e.Graphics, ClientRectangle,
@@ -231,80 +228,26 @@ namespace SistemaDescargaMasiva
             base.Dispose(disposing);
         }
 
-        private Button CrearBoton(string texto, string nombre, int x, EventHandler clic)
-        {
-            var boton = new Button
-            {
-                BackColor = Color.FromArgb(42, 66, 98),
-                Cursor = Cursors.Hand,
-                FlatStyle = FlatStyle.Flat,
-                Font = new Font("Tahoma", 9F, FontStyle.Bold),
-                ForeColor = SystemColors.ButtonFace,
-                Location = new Point(x, 9),
-                Name = nombre,
-                Size = new Size(110, 28),
-                Text = texto,
-                UseVisualStyleBackColor = false
-            };
-            boton.FlatAppearance.BorderSize = 0;
-            boton.Click += clic;
-            return boton;
-        }
-
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
             this.SuspendLayout();
-            // 
-            // pnlHeader
-            // 
-            this.lblTitle = new Label
-            {
-                BackColor = Color.FromArgb(23, 34, 59),
-                Font = new Font("Tahoma", 12F, FontStyle.Bold),
-                ForeColor = Color.White,
-                Location = new Point(0, 0),
-                Name = "lblTitle",
-                Padding = new Padding(8, 0, 0, 0),
-                Size = new Size(220, 30),
-                Text = "Visualizador XML",
-                TextAlign = ContentAlignment.MiddleLeft
-            };
-            this.cmdCerrar = new Button
-            {
-                Anchor = AnchorStyles.Top | AnchorStyles.Right,
-                BackColor = Color.Maroon,
-                FlatStyle = FlatStyle.Flat,
-                Font = new Font("Webdings", 18F),
-                ForeColor = Color.White,
-                Location = new Point(970, 0),
-                Margin = new Padding(0),
-                Name = "cmdCerrar",
-                Size = new Size(30, 30),
-                TabStop = false,
-                Text = "r",
-                UseVisualStyleBackColor = false
-            };
-            this.cmdCerrar.FlatAppearance.BorderSize = 0;
-            this.cmdCerrar.Click += new EventHandler(this.cmdCerrar_Click);
-            this.pnlHeader = new Panel { BackColor = Color.FromArgb(39, 57, 83), Dock = DockStyle.Top, Name = "pnlHeader", Size = new Size(1000, 30) };
-            this.pnlHeader.Controls.Add(this.lblTitle);
-            this.pnlHeader.Controls.Add(this.cmdCerrar);
+            this.pnlHeader = Encabezado.Crear(this, "Visualizador XML", 220, 1000, out this.lblTitle);
             // 
             // pnlAcciones
             // 
-            this.btnCarpeta = CrearBoton("CARPETA", "btnCarpeta", 20, this.btnCarpeta_Click);
+            this.btnCarpeta = Encabezado.Boton("CARPETA", "btnCarpeta", new Rectangle(20, 9, 110, 28), Color.FromArgb(42, 66, 98), this.btnCarpeta_Click);
             this.btnCarpeta.Image = Properties.Resources.VerArchivos;
             this.btnCarpeta.ImageAlign = ContentAlignment.MiddleLeft;
             this.cmbTipo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Font = new Font("Microsoft Sans Serif", 9.75F), Location = new Point(140, 11), Name = "cmbTipo", Size = new Size(130, 24) };
             this.cmbTipo.Items.AddRange(new object[] { "Facturas (I)", "Traslados (T)", "Nómina (N)", "Pagos (P)" });
             this.cmbTipo.SelectedIndex = 0;
             this.cmbTipo.SelectedIndexChanged += new EventHandler(this.cmbTipo_SelectedIndexChanged);
-            this.btnValidar = CrearBoton("VALIDAR", "btnValidar", 285, this.btnValidar_Click);
+            this.btnValidar = Encabezado.Boton("VALIDAR", "btnValidar", new Rectangle(285, 9, 110, 28), Color.FromArgb(42, 66, 98), this.btnValidar_Click);
             this.cmbFormato = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Font = new Font("Microsoft Sans Serif", 9.75F), Location = new Point(410, 11), Name = "cmbFormato", Size = new Size(110, 24) };
             this.cmbFormato.Items.AddRange(new object[] { "Mínimo", "Completo" });
             this.cmbFormato.SelectedIndex = 0;
-            this.btnExportar = CrearBoton("EXPORTAR", "btnExportar", 530, this.btnExportar_Click);
+            this.btnExportar = Encabezado.Boton("EXPORTAR", "btnExportar", new Rectangle(530, 9, 110, 28), Color.FromArgb(42, 66, 98), this.btnExportar_Click);
             this.lblCarpeta = new Label { AutoEllipsis = true, Font = new Font("Microsoft Sans Serif", 9F), Location = new Point(655, 9), Name = "lblCarpeta", Size = new Size(325, 28), TextAlign = ContentAlignment.MiddleLeft, Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right };
             this.pnlAcciones = new Panel { BackColor = Color.FromArgb(214, 223, 237), Dock = DockStyle.Top, Name = "pnlAcciones", Size = new Size(1000, 46) };
             this.pnlAcciones.Controls.AddRange(new Control[] { this.btnCarpeta, this.cmbTipo, this.btnValidar, this.cmbFormato, this.btnExportar, this.lblCarpeta });

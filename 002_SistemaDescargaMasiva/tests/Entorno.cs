@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -116,6 +117,26 @@ namespace ImportaXML.Tests
         }
 
         private static Thread _hiloUI;
+
+        /// <summary>
+        /// When a window of type T opens (a modal dialog, whose own loop then runs), runs accion
+        /// on it through that loop.
+        /// </summary>
+        public static void AlAbrirse<T>(Action<T> accion) where T : Form
+        {
+            new Thread(() =>
+            {
+                for (int i = 0; i < 600; i++)
+                {
+                    Thread.Sleep(50);
+                    T forma = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.IsHandleCreated);
+                    if (forma == null)
+                        continue;
+                    forma.BeginInvoke(new Action(() => accion(forma)));
+                    return;
+                }
+            }) { IsBackground = true }.Start();
+        }
 
         /// <summary>Pumps the window messages until the condition holds.</summary>
         public static bool Esperar(Func<bool> condicion, int segundos = 60)

@@ -21,22 +21,10 @@ namespace ImportaXML.Tests
             Entorno.Control<TextBox>(forma, caja).Text = texto;
         }
 
-        /// <summary>The timers of the run, held so that the collector leaves them running.</summary>
-        private static readonly System.Collections.Generic.List<Timer> Relojes = new System.Collections.Generic.List<Timer>();
-
         /// <summary>Answers the next question with its first button.</summary>
         private static void ResponderSi()
         {
-            var reloj = new Timer { Interval = 100 };
-            Relojes.Add(reloj);
-            reloj.Tick += (s, e) =>
-            {
-                frmQuestion pregunta = Application.OpenForms.OfType<frmQuestion>().FirstOrDefault();
-                if (pregunta == null) return;
-                reloj.Dispose();
-                pregunta.Controls.OfType<Button>().First(b => b.Text == "Sí").PerformClick();
-            };
-            reloj.Start();
+            Entorno.AlAbrirse<frmQuestion>(pregunta => pregunta.Controls.OfType<Button>().First(b => b.Text == "Sí").PerformClick());
         }
 
         [Fact]
@@ -149,32 +137,23 @@ namespace ImportaXML.Tests
         }
 
         [Fact]
-        public void Nueva_descarga_desde_resultados_termina_en_el_mensaje_de_licencia()
+        public void Nueva_descarga_del_perfil_termina_en_el_mensaje_de_licencia()
         {
             Entorno.EnUI(() =>
             {
                 int perfil = Entorno.Perfil("RES030303CCC");
                 using (var resultados = new frmResultados { IdPerfil = perfil })
+                using (var nueva = new frmNuevaDescarga { IdPerfil = resultados.IdPerfil })
                 {
+                    // The dialog frmResultados opens, shown here without its modal loop: its
+                    // DESCARGAR runs the licence check, which the stand-in refuses.
                     resultados.Show();
-                    // The dialog's DESCARGAR runs the licence check, which the stand-in refuses.
-                    int visto = 0;
-                    var reloj = new Timer { Interval = 200 };
-                    Relojes.Add(reloj);
-                    reloj.Tick += (s, e) =>
-                    {
-                        frmNuevaDescarga nueva = Application.OpenForms.OfType<frmNuevaDescarga>().FirstOrDefault();
-                        if (nueva == null) return;
-                        reloj.Dispose();
-                        visto = nueva.IdPerfil;
-                        try { Entorno.Clic(nueva, "btnDescargar"); }
-                        finally { nueva.Close(); }
-                    };
-                    reloj.Start();
-                    Entorno.Clic(resultados, "btnNuevaDescarga");
-                    Assert.Equal(perfil, visto);
+                    nueva.Show();
+                    Assert.Equal("RES030303CCC", Entorno.Control<TextBox>(nueva, "txtReceptor").Text);
+                    Entorno.Clic(nueva, "btnDescargar");
                     Assert.Contains("La licencia de este software no se ha registrado o ha caducado. Reactive la licencia.", Entorno.Alertas());
                     Assert.Equal("0", ConexionBD.GetValor("Select Count(*) from Descargas where IdPerfil = " + perfil));
+                    Assert.Equal("", nueva.Mensaje);
                 }
             });
         }

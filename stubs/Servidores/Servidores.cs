@@ -77,8 +77,17 @@ namespace Servidores
                     case "--actualizaciones": _actualizaciones = args[i + 1]; break;
                     case "--padre":
                         // Ends with the process that started it (the tests).
-                        var padre = System.Diagnostics.Process.GetProcessById(int.Parse(args[i + 1]));
-                        new System.Threading.Thread(() => { padre.WaitForExit(); Environment.Exit(0); }) { IsBackground = true }.Start();
+                        int padre = int.Parse(args[i + 1]);
+                        new System.Threading.Thread(() =>
+                        {
+                            // Mono cannot wait on a process it did not start, so it looks for it every second.
+                            while (true)
+                            {
+                                try { System.Diagnostics.Process.GetProcessById(padre).Dispose(); }
+                                catch (ArgumentException) { Environment.Exit(0); }
+                                System.Threading.Thread.Sleep(1000);
+                            }
+                        }) { IsBackground = true }.Start();
                         break;
                 }
             }
