@@ -9,7 +9,10 @@ using Xunit;
 
 namespace DataAccessTemplate.WinForms.Tests
 {
-    /// <summary>Every window of the run lives on one thread, as in a program's UI thread.</summary>
+    /// <summary>
+    /// Every window of the run lives on one thread, as in a program's UI thread; the alerts of
+    /// earlier tests belong to it too. The tests of 002 compile this file as well.
+    /// </summary>
     internal static class Ui
     {
         private static readonly BlockingCollection<Action> Cola = new BlockingCollection<Action>();

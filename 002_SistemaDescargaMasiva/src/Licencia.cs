@@ -103,16 +103,14 @@ namespace SistemaDescargaMasiva
                 + "&nombrepc=" + P(getMachineName()));
 
             DateTime vence;
-            return respuesta == "1"
-                && LeerLicencia(mdlAlreRo.ACad(mdlAlreRo.GetKey(Actualizacion.RutaRegistro, "licencia")), serial, out vence)
-                && vence >= DateTime.Today;
+            return respuesta == "1" && LicenciaGuardada(serial, out vence) && vence >= DateTime.Today;
         }
 
         /// <summary>{texto, color} para lblInfoLic.</summary>
         public static string[] getTimeLicence()
         {
             DateTime vence;
-            if (!LeerLicencia(mdlAlreRo.ACad(mdlAlreRo.GetKey(Actualizacion.RutaRegistro, "licencia")), getSerialNumber(), out vence))
+            if (!LicenciaGuardada(getSerialNumber(), out vence))
                 return new[] { "Sin licencia", "Red" };
             if (vence < DateTime.Today)
                 return new[] { "Licencia vencida el " + vence.ToString("dd/MM/yyyy"), "Red" };
@@ -142,6 +140,12 @@ namespace SistemaDescargaMasiva
         {
             return DateTime.TryParseExact((texto ?? "").Trim(), new[] { "yyyy-MM-dd", "dd/MM/yyyy" },
                 CultureInfo.InvariantCulture, DateTimeStyles.None, out fecha);
+        }
+
+        /// <summary>La licencia guardada en el registro, leída como LeerLicencia.</summary>
+        private static bool LicenciaGuardada(string serial, out DateTime vence)
+        {
+            return LeerLicencia(mdlAlreRo.ACad(mdlAlreRo.GetKey(Actualizacion.RutaRegistro, "licencia")), serial, out vence);
         }
 
         /// <summary>

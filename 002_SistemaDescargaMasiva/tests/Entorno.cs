@@ -6,9 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
-using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ImportaXML.Tests
 {
@@ -85,71 +82,6 @@ namespace ImportaXML.Tests
                 _servidor.WaitForExit();
             }
             _servidor = null;
-        }
-
-        private static readonly System.Collections.Concurrent.BlockingCollection<Action> Cola = new System.Collections.Concurrent.BlockingCollection<Action>();
-
-        /// <summary>
-        /// Runs the test's body on the one thread that owns every window of the run, as the
-        /// program's single UI thread does; the alerts of earlier tests belong to it too.
-        /// </summary>
-        public static void EnUI(Action accion)
-        {
-            if (_hiloUI == null)
-            {
-                _hiloUI = new Thread(() => { foreach (Action tarea in Cola.GetConsumingEnumerable()) tarea(); }) { IsBackground = true };
-                _hiloUI.SetApartmentState(ApartmentState.STA);
-                _hiloUI.Start();
-            }
-            Exception error = null;
-            using (var fin = new ManualResetEventSlim())
-            {
-                Cola.Add(() =>
-                {
-                    try { accion(); }
-                    catch (Exception ex) { error = ex; }
-                    finally { fin.Set(); }
-                });
-                fin.Wait();
-            }
-            if (error != null)
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
-        }
-
-        private static Thread _hiloUI;
-
-        /// <summary>
-        /// When a window of type T opens (a modal dialog, whose own loop then runs), runs accion
-        /// on it through that loop.
-        /// </summary>
-        public static void AlAbrirse<T>(Action<T> accion) where T : Form
-        {
-            new Thread(() =>
-            {
-                for (int i = 0; i < 600; i++)
-                {
-                    Thread.Sleep(50);
-                    T forma = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.IsHandleCreated);
-                    if (forma == null)
-                        continue;
-                    forma.BeginInvoke(new Action(() => accion(forma)));
-                    return;
-                }
-            }) { IsBackground = true }.Start();
-        }
-
-        /// <summary>Pumps the window messages until the condition holds.</summary>
-        public static bool Esperar(Func<bool> condicion, int segundos = 60)
-        {
-            DateTime limite = DateTime.Now.AddSeconds(segundos);
-            while (!condicion())
-            {
-                if (DateTime.Now > limite)
-                    return false;
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return true;
         }
 
         public static T Control<T>(Control padre, string nombre) where T : Control

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using DataAccessTemplate.WinForms;
 using SistemaDescargaMasiva;
+using DataAccessTemplate.WinForms.Tests;
 using Xunit;
 
 namespace ImportaXML.Tests
@@ -24,13 +25,13 @@ namespace ImportaXML.Tests
         /// <summary>Answers the next question with its first button.</summary>
         private static void ResponderSi()
         {
-            Entorno.AlAbrirse<frmQuestion>(pregunta => pregunta.Controls.OfType<Button>().First(b => b.Text == "Sí").PerformClick());
+            Ui.AlAbrirse<frmQuestion>(pregunta => pregunta.Controls.OfType<Button>().First(b => b.Text == "Sí").PerformClick());
         }
 
         [Fact]
         public void Perfiles_alta_edicion_baja_y_campo_obligatorio()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 using (var perfiles = new frmPerfiles())
                 {
@@ -79,7 +80,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void Configuracion_de_datos_se_guarda_y_la_activacion_la_lee()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 using (var utilerias = new frmUtilerias())
                 {
@@ -105,7 +106,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void Resultados_muestra_las_descargas_del_perfil_y_cambia_de_perfil()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 int uno = Entorno.Perfil("RES010101AAA");
                 int dos = Entorno.Perfil("RES020202BBB");
@@ -139,7 +140,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void Nueva_descarga_del_perfil_termina_en_el_mensaje_de_licencia()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 int perfil = Entorno.Perfil("RES030303CCC");
                 using (var resultados = new frmResultados { IdPerfil = perfil })

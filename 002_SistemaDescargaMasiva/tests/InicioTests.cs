@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using DataAccessTemplate.WinForms;
 using SistemaDescargaMasiva;
+using DataAccessTemplate.WinForms.Tests;
 using Xunit;
 
 namespace ImportaXML.Tests
@@ -23,7 +24,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void La_ventana_principal_abre_bloqueada_contra_el_servidor_que_rechaza()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 // Without a registered e-mail, and then with one: both end locked.
                 foreach (string correo in new[] { "", "cliente@example.com" })
@@ -32,7 +33,7 @@ namespace ImportaXML.Tests
                     using (var principal = new DescargasXML())
                     {
                         principal.Show();
-                        Assert.True(Entorno.Esperar(() => principal.MdiChildren.OfType<frmActivarSW>().Any(f => f.Visible)));
+                        Assert.True(Ui.Esperar(() => principal.MdiChildren.OfType<frmActivarSW>().Any(f => f.Visible), 60000));
                         Assert.Equal(Screen.PrimaryScreen.WorkingArea, principal.Bounds);
                         Assert.Equal(FormBorderStyle.None, principal.FormBorderStyle);
                         Button perfiles = Entorno.Control<Button>(principal, "btnPerfiles");
@@ -42,7 +43,7 @@ namespace ImportaXML.Tests
 
                         // The viewer opens without a licence, as an MDI child, and its tab is painted.
                         Entorno.Clic(principal, "btnView");
-                        Assert.True(Entorno.Esperar(() => principal.ActiveMdiChild is frmVisorXML));
+                        Assert.True(Ui.Esperar(() => principal.ActiveMdiChild is frmVisorXML, 60000));
                         Assert.Equal(System.Drawing.Color.White, Entorno.Control<Button>(principal, "btnView").BackColor);
                         principal.Close();
                     }
@@ -69,7 +70,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void La_actualizacion_se_rechaza_por_firma_y_por_hash_y_no_se_reintenta()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 string viejo = Path.Combine(Application.StartupPath, "prueba.old");
                 File.WriteAllText(viejo, "");
@@ -125,7 +126,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void Acerca_de_copia_los_datos_de_soporte_y_se_arrastra()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 using (var acerca = new frmAbout())
                 {

@@ -5,6 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 using DataAccessTemplate.WinForms;
 using SistemaDescargaMasiva;
+using DataAccessTemplate.WinForms.Tests;
 using Xunit;
 
 namespace ImportaXML.Tests
@@ -15,7 +16,7 @@ namespace ImportaXML.Tests
         {
             Entorno.Preparar();
             Entorno.Servidor();
-            Entorno.EnUI(Notificaciones.CerrarTodas);
+            Ui.En(Notificaciones.CerrarTodas);
             mdlAlreRo.SetKey(Actualizacion.RutaRegistro, "licencia", "");
         }
 
@@ -30,7 +31,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void El_servidor_de_licencias_rechaza_y_cada_ventana_lo_dice()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 Assert.Equal(Licencia.getSerialNumber(), Licencia.getSerialNumber());
                 Assert.Equal("0", Licencia.getContenidoWeb("licencia_software_prueba.php?activar=1&serial=" + Licencia.P(Licencia.getSerialNumber())));
@@ -77,7 +78,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void Una_licencia_falsificada_o_alterada_no_pasa()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 string serial = Licencia.getSerialNumber();
                 string falsa = Falsificada(serial);
@@ -103,7 +104,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void Sin_servidor_la_verificacion_lanza_WebException()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 Entorno.Detener();
                 Assert.Throws<WebException>(() => Licencia.checarLicenciaSoftware());

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using SistemaDescargaMasiva;
+using DataAccessTemplate.WinForms.Tests;
 using Xunit;
 
 namespace ImportaXML.Tests
@@ -48,14 +49,14 @@ namespace ImportaXML.Tests
             Entorno.Control<DateTimePicker>(frm, "dtpFechaFin").Value = DateTime.Parse(hasta);
             typeof(frmNuevaDescarga).GetMethod("IniciarDescarga", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(frm, new object[] { Datos(idPerfil) });
-            Assert.True(Entorno.Esperar(() => frm.IsDisposed || !frm.Visible, 90));
+            Assert.True(Ui.Esperar(() => frm.IsDisposed || !frm.Visible, 90000));
             return frm;
         }
 
         [Fact]
         public void Descarga_a_mano_registra_solicita_verifica_descarga_y_guarda()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 int idPerfil = Entorno.Perfil(Rfc);
                 frmNuevaDescarga frm = Descargar(idPerfil, "2024-03-01", "2024-03-31");
@@ -81,7 +82,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void El_monitor_descarga_una_solicitud_pendiente()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 int idPerfil = Entorno.Perfil(Rfc);
                 ConexionBD.Ejecutar("UPDATE Descargas SET EstadoSolicitud = 3 WHERE EstadoSolicitud IN (1, 2)");
@@ -108,7 +109,7 @@ namespace ImportaXML.Tests
                 int completada = 0;
                 monitor.DescargaCompletada += id => completada = id;
                 monitor.Iniciar(ventana);
-                Assert.True(Entorno.Esperar(() => completada != 0, 60));
+                Assert.True(Ui.Esperar(() => completada != 0, 60000));
                 monitor.Detener();
                 ventana.Close();
 
@@ -124,7 +125,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void Los_rechazos_del_SAT_llegan_al_registro_y_al_usuario()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 // A request whose final date comes before the initial one.
                 int idPerfil = Entorno.Perfil(Rfc);
@@ -157,7 +158,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void GuardarSolicitud_renombra_por_UUID_y_quita_los_que_no_lo_tienen()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 string origen = Path.Combine(Entorno.Raiz, "zip-" + Guid.NewGuid().ToString("N"));
                 Archivos.Cfdi(origen, "minuscula", "4.0", "I", Rfc, Cliente, "2024-03-10T10:00:00", "1.00", "bbbbbbbb-0000-4000-8000-000000000001");
@@ -185,7 +186,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void ExtraerIdsPaquetes_con_uno_y_con_varios()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 MethodInfo formulario = typeof(frmNuevaDescarga).GetMethod("ExtraerIdsPaquetes", BindingFlags.NonPublic | BindingFlags.Instance);
                 MethodInfo monitor = typeof(MonitorDescargasPendientes).GetMethod("ExtraerIdsPaquetes", BindingFlags.NonPublic | BindingFlags.Static);

@@ -7,6 +7,7 @@ using ClosedXML.Excel;
 using SistemaDescargaMasiva;
 using SistemaDescargaMasiva.Models;
 using SistemaDescargaMasiva.Readers;
+using DataAccessTemplate.WinForms.Tests;
 using Xunit;
 
 namespace ImportaXML.Tests
@@ -46,7 +47,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void Ver_una_carpeta_de_cada_tipo()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 using (var visor = new frmVisorXML())
                 {
@@ -72,7 +73,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void Validar_da_el_estado_del_SAT_y_lo_guarda_en_la_bitacora()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 ConexionBD.Ejecutar("DELETE FROM BitacoraSAT");
                 System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
@@ -82,20 +83,20 @@ namespace ImportaXML.Tests
                     visor.CargarCarpeta(Carpeta);
                     var tarea = visor.ValidarAsync();
                     Assert.Equal(ValidadorSAT.VALIDANDO, Estado(visor, Uuid1));
-                    Assert.True(Entorno.Esperar(() => tarea.IsCompleted));
+                    Assert.True(Ui.Esperar(() => tarea.IsCompleted, 60000));
                     Assert.Equal(ValidadorSAT.VIGENTE, Estado(visor, Uuid1));
                     Assert.Equal(ValidadorSAT.CANCELADO, Estado(visor, Uuid2));
 
                     Entorno.Control<ComboBox>(visor, "cmbTipo").SelectedIndex = 1;
                     tarea = visor.ValidarAsync();
-                    Assert.True(Entorno.Esperar(() => tarea.IsCompleted));
+                    Assert.True(Ui.Esperar(() => tarea.IsCompleted, 60000));
                     Assert.Equal(ValidadorSAT.NO_ENCONTRADO, Estado(visor, Uuid3));
 
                     // With the service down the answer is not kept, so it is asked again next time.
                     Entorno.Control<ComboBox>(visor, "cmbTipo").SelectedIndex = 2;
                     Entorno.Detener();
                     tarea = visor.ValidarAsync();
-                    Assert.True(Entorno.Esperar(() => tarea.IsCompleted));
+                    Assert.True(Ui.Esperar(() => tarea.IsCompleted, 60000));
                     Assert.Equal(ValidadorSAT.SIN_CONEXION, Grid(visor).Rows[0].Cells["Estado SAT"].Value);
                     Entorno.Servidor();
                 }
@@ -115,7 +116,7 @@ namespace ImportaXML.Tests
         [Fact]
         public void Exportar_cada_tipo_en_ambos_formatos()
         {
-            Entorno.EnUI(() =>
+            Ui.En(() =>
             {
                 using (var visor = new frmVisorXML())
                 {
