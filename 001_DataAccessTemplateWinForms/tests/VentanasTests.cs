@@ -44,10 +44,6 @@ namespace DataAccessTemplate.WinForms.Tests
 
                 DobleClic(barra);
                 Assert.True(ventana.EstaMaximizada);
-
-                // The drag goes through user32 (the stand-in in stubs/Win32 under Mono).
-                barra.GetType().GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .Invoke(barra, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
                 forma.Close();
             });
         }

@@ -125,8 +125,8 @@ namespace SistemaDescargaMasiva
             // "_".
             string sufijo = !string.IsNullOrEmpty(RfcReceptor) ? RfcReceptor : RfcEmisor;
             string carpetaDestino = Path.Combine(RutaDestino, FechaInicial + "_" + FechaFinal + "_" + sufijo);
-            // The ZIP sits beside the target folder, not inside it, so the cleanup of that folder
-            // never deletes it before extraction.
+            // The ZIP sits beside the target folder, not inside it, so the steps below never
+            // rename or delete it as one of the package's files.
             string zipPath = Path.Combine(RutaDestino, idPaquete + ".zip");
 
             Logger.Info("Guardando paquete en: " + carpetaDestino);
@@ -144,7 +144,7 @@ namespace SistemaDescargaMasiva
             // stays under RutaDestino.
             File.Delete(zipPath);
 
-            // 4. Renombrar archivos con UUID del CFDI
+            // 3. Renombrar archivos con UUID del CFDI
             var archivos = Directory.GetFiles(carpetaDestino);
             var mapaRenombrar = new Dictionary<string, string>();
 

@@ -1,3 +1,4 @@
+using System.Data.OleDb;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml;
@@ -67,14 +68,12 @@ namespace SistemaDescargaMasiva
                 + ", CodigoEstadoSolicitud=" + codigoEstado + ", NumeroCFDIs=" + numeroCfdis + ", Mensaje=" + mensaje);
 
             if (IdDescarga > 0 && int.TryParse(estado, out _))
-                ConexionBD.ejecutaConsultaParametros(
-                    "Update descargas set EstadoSolicitud = ? where idDescarga = " + IdDescarga, estado);
+                Actualizar("Update descargas set EstadoSolicitud = ? where idDescarga = ?", estado);
 
             if (codEstatus != "5000" || estado == "4" || estado == "5" || estado == "6")
             {
                 if (IdDescarga > 0)
-                    ConexionBD.ejecutaConsultaParametros(
-                        "Update descargas set IdEstatusDescarga = 2, Mensaje = ? where idDescarga = " + IdDescarga, mensaje);
+                    Actualizar("Update descargas set IdEstatusDescarga = 2, Mensaje = ? where idDescarga = ?", mensaje);
                 throw new SatRespuestaException("El SAT rechazó la verificación [" + codEstatus + "/" + estado + "/"
                     + codigoEstado + "]: " + mensaje, codEstatus);
             }
@@ -87,6 +86,24 @@ namespace SistemaDescargaMasiva
                 paquetes.Append("<IdsPaquetes>").Append(nodo.InnerText.Trim()).Append("</IdsPaquetes>");
             Logger.Info("Paquetes listos: " + paquetes);
             return paquetes.ToString();
+        }
+
+        private void Actualizar(string query, string valor)
+        {
+            // OleDb binds by position: the values follow the order of the ? placeholders.
+            using (var cmd = new OleDbCommand(query, ConexionBD.conexion))
+            {
+                cmd.Parameters.AddWithValue("@Valor", valor);
+                cmd.Parameters.AddWithValue("@IdDescarga", IdDescarga);
+                try
+                {
+                    cmd.ExecuteNonQuery();
+                }
+                catch (OleDbException ex)
+                {
+                    Logger.Error("Error BD VerificaSolicitud: " + query + " | param=" + valor, ex);
+                }
+            }
         }
     }
 }

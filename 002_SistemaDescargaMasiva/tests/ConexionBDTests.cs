@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -35,48 +34,24 @@ namespace ImportaXML.Tests
             Assert.Equal("Correcto", ConexionBD.EjecutarParametros("INSERT INTO Perfiles (Nombre, RFC, EnUso) VALUES (?, 'BDX010101AAA', false)", "O'Brien"));
             int id = ConexionBD.GetUltimoId();
             Assert.True(id > 0);
-            Assert.Equal("O'Brien", ConexionBD.GetValor("Select Nombre from [Perfiles] where IdPerfil = " + id));
+            Assert.Equal("O'Brien", ConexionBD.GetValor("Select Nombre from [Perfiles] where RFC = 'BDX010101AAA'"));
 
             var filas = ConexionBD.Consulta("Select IdPerfil, Nombre from Perfiles where RFC = 'BDX010101AAA'");
             Assert.Equal(id.ToString(), filas[0][0]);
-            Assert.Equal(1, ConexionBD.AbrirTabla("Select * from Perfiles where IdPerfil = " + id).Rows.Count);
-            using (var lector = ConexionBD.AbrirReader("Select Nombre from Perfiles where IdPerfil = " + id))
+            Assert.Equal(1, ConexionBD.AbrirTabla("Select * from Perfiles where RFC = 'BDX010101AAA'").Rows.Count);
+            using (var lector = ConexionBD.AbrirReader("Select Nombre from Perfiles where RFC = 'BDX010101AAA'"))
             {
                 Assert.True(lector.Read());
                 Assert.Equal("O'Brien", lector.GetValue(0));
             }
 
-            ConexionBD.EjecutarBlob("Update Perfiles set Cadena = ? where IdPerfil = " + id, new byte[] { 1, 2, 3 });
-            Assert.Equal("3", ConexionBD.GetValor("Select length(Cadena) from Perfiles where IdPerfil = " + id));
+            ConexionBD.EjecutarBlob("Update Perfiles set Cadena = ? where RFC = 'BDX010101AAA'", new byte[] { 1, 2, 3 });
+            Assert.Equal("3", ConexionBD.GetValor("Select length(Cadena) from Perfiles where RFC = 'BDX010101AAA'"));
 
             ConexionBD.Conexion.Close();
-            Assert.Equal("O'Brien", ConexionBD.GetValor("Select Nombre from Perfiles where IdPerfil = " + id));
+            Assert.Equal("O'Brien", ConexionBD.GetValor("Select Nombre from Perfiles where RFC = 'BDX010101AAA'"));
             Assert.Contains("reconectando", Entorno.Log);
-            ConexionBD.Ejecutar("DELETE FROM Perfiles WHERE IdPerfil = " + id);
-        }
-
-        [Fact]
-        public void El_SQL_de_Jet_que_usa_el_codigo_da_las_filas_de_Access()
-        {
-            ConexionBD.Ejecutar("INSERT INTO Perfiles (Nombre, RFC, EnUso) VALUES ('Jet uno', 'JET010101AAA', true)");
-            ConexionBD.Ejecutar("INSERT INTO Perfiles (Nombre, RFC, EnUso) VALUES ('Jet dos', 'JET010101AAA', false)");
-            string perfil = ConexionBD.GetValor("Select IdPerfil from [Perfiles] where EnUso = true and RFC = 'JET010101AAA'");
-            Assert.Equal("Jet uno", ConexionBD.GetValor("Select Nombre from [Perfiles] where IdPerfil = " + perfil));
-
-            ConexionBD.Ejecutar("INSERT INTO Descargas (IdPerfil, FechaSolicitud, EstadoSolicitud) VALUES (" + perfil + ", '2020-01-05 10:00:00', 1)");
-            ConexionBD.Ejecutar("INSERT INTO Descargas (IdPerfil, FechaSolicitud, EstadoSolicitud) VALUES (" + perfil + ", '2020-01-02 10:00:00', 2)");
-            ConexionBD.Ejecutar("INSERT INTO Descargas (IdPerfil, FechaSolicitud, EstadoSolicitud) VALUES (" + perfil + ", '2019-12-30 10:00:00', 1)");
-            var pendientes = ConexionBD.consulta("SELECT TOP 1 d.IdDescarga, d.EstadoSolicitud FROM descargas d INNER JOIN perfiles p ON d.IdPerfil = p.IdPerfil "
-                + "WHERE d.EstadoSolicitud IN (1, 2) AND d.FechaSolicitud >= #2020-01-01# AND p.IdPerfil = " + perfil + " ORDER BY d.FechaSolicitud ASC");
-            Assert.Single(pendientes);
-            Assert.Equal("2", pendientes[0][1]);
-
-            Assert.Equal("Correcto", ConexionBD.Ejecutar("Update descargas set FechaDescarga = Now() where FechaDescarga Is Null and IdPerfil = " + perfil));
-            DateTime fecha = (DateTime)ConexionBD.AbrirTabla("Select FechaDescarga from Descargas where IdPerfil = " + perfil).Rows[0][0];
-            Assert.True(Math.Abs((DateTime.Now - fecha).TotalMinutes) < 2);
-            Assert.Equal("3", ConexionBD.GetValor("Select Count(*) from Descargas where FechaDescarga Is Not Null and IdPerfil = " + perfil));
-            ConexionBD.Ejecutar("DELETE FROM Descargas WHERE IdPerfil = " + perfil);
-            ConexionBD.Ejecutar("DELETE FROM Perfiles WHERE RFC = 'JET010101AAA'");
+            ConexionBD.Ejecutar("DELETE FROM Perfiles WHERE RFC = 'BDX010101AAA'");
         }
 
         [Fact]

@@ -94,9 +94,11 @@ namespace ImportaXML.Tests
         {
             string pfx = Archivos.Pfx(rfc, "clave");
             string carpeta = Path.Combine(Raiz, "descargas-" + rfc + "-" + Guid.NewGuid().ToString("N"));
-            SistemaDescargaMasiva.ConexionBD.EjecutarParametros("INSERT INTO Perfiles (Nombre, RFC, PFX, [Password], Carpeta, EnUso) VALUES ('Perfil "
-                + rfc + "', '" + rfc + "', ?, '" + password + "', '" + carpeta + "', false)", pfx);
-            return SistemaDescargaMasiva.ConexionBD.GetUltimoId();
+            SistemaDescargaMasiva.ConexionBD.EjecutarParametros("INSERT INTO Perfiles (Nombre, RFC, EnUso) VALUES ('Perfil', ?, false)", rfc);
+            int id = SistemaDescargaMasiva.ConexionBD.GetUltimoId();
+            foreach (string[] campo in new[] { new[] { "PFX", pfx }, new[] { "[Password]", password }, new[] { "Carpeta", carpeta } })
+                SistemaDescargaMasiva.ConexionBD.EjecutarParametros("Update Perfiles set " + campo[0] + " = ? where IdPerfil = (Select Max(IdPerfil) from Perfiles)", campo[1]);
+            return id;
         }
 
         /// <summary>

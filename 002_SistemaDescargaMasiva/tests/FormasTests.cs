@@ -51,7 +51,7 @@ namespace ImportaXML.Tests
                     Entorno.Clic(perfiles, "btnGuardar");
                     string id = ConexionBD.GetValor("Select IdPerfil from Perfiles where RFC = 'PER010101AAA'");
                     Assert.NotEqual("", id);
-                    Assert.Equal("secreta", ConexionBD.GetValor("Select [Password] from Perfiles where IdPerfil = " + id));
+                    Assert.Equal("secreta", ConexionBD.GetValor("Select [Password] from Perfiles where RFC = 'PER010101AAA'"));
                     DataGridViewRow fila = grid.Rows.Cast<DataGridViewRow>().Single(r => Convert.ToString(r.Cells["IdPerfil"].Value) == id);
 
                     // Edit: pick the row in the grid, change it, save.
@@ -61,7 +61,7 @@ namespace ImportaXML.Tests
                     Assert.Equal("secreta", Entorno.Control<TextBox>(perfiles, "txtPassword").Text);
                     Escribir(perfiles, "txtNombre", "Perfil editado");
                     Entorno.Clic(perfiles, "btnGuardar");
-                    Assert.Equal("Perfil editado", ConexionBD.GetValor("Select Nombre from Perfiles where IdPerfil = " + id));
+                    Assert.Equal("Perfil editado", ConexionBD.GetValor("Select Nombre from Perfiles where RFC = 'PER010101AAA'"));
                     Assert.Equal("1", ConexionBD.GetValor("Select Count(*) from Perfiles where RFC = 'PER010101AAA'"));
                     Assert.Contains(grid.Rows.Cast<DataGridViewRow>(), r => Convert.ToString(r.Cells["Nombre"].Value) == "Perfil editado");
 
@@ -71,7 +71,7 @@ namespace ImportaXML.Tests
 
                     ResponderSi();
                     Entorno.Clic(perfiles, "btnEliminar");
-                    Assert.Equal("", ConexionBD.GetValor("Select IdPerfil from Perfiles where IdPerfil = " + id));
+                    Assert.Equal("", ConexionBD.GetValor("Select IdPerfil from Perfiles where RFC = 'PER010101AAA'"));
                     Assert.DoesNotContain(grid.Rows.Cast<DataGridViewRow>(), r => Convert.ToString(r.Cells["IdPerfil"].Value) == id);
                 }
             });
@@ -110,10 +110,12 @@ namespace ImportaXML.Tests
             {
                 int uno = Entorno.Perfil("RES010101AAA");
                 int dos = Entorno.Perfil("RES020202BBB");
+                // One request date for all: the later request comes first.
                 for (int estatus = 1; estatus <= 5; estatus++)
-                    ConexionBD.Ejecutar("INSERT INTO Descargas (IdPerfil, FechaSolicitud, FechaInicio, FechaFin, RFCEmisor, RFCReceptor, IdEstatusDescarga, Mensaje) VALUES ("
-                        + uno + ", '2024-04-0" + estatus + " 10:00:00', '2024-03-01', '2024-03-31', 'RES010101AAA', '', " + estatus + ", 'm" + estatus + "')");
-                ConexionBD.Ejecutar("INSERT INTO Descargas (IdPerfil, FechaSolicitud, IdEstatusDescarga) VALUES (" + dos + ", '2024-05-01 10:00:00', 3)");
+                    ConexionBD.EjecutarParametros("INSERT INTO Descargas (IdPerfil, FechaSolicitud, FechaInicio, FechaFin, RFCEmisor, RFCReceptor, IdEstatusDescarga) "
+                        + "SELECT IdPerfil, '2024-04-01 10:00:00', '2024-03-01', '2024-03-31', 'RES010101AAA', '', ? FROM Perfiles WHERE RFC = 'RES010101AAA'", estatus.ToString());
+                ConexionBD.Ejecutar("Update Descargas set Mensaje = 'm2' where IdEstatusDescarga = 2 and RFCEmisor = 'RES010101AAA'");
+                ConexionBD.Ejecutar("INSERT INTO Descargas (IdPerfil, FechaSolicitud, IdEstatusDescarga) SELECT IdPerfil, '2024-05-01 10:00:00', 3 FROM Perfiles WHERE RFC = 'RES020202BBB'");
 
                 using (var resultados = new frmResultados { IdPerfil = uno })
                 {
@@ -129,32 +131,10 @@ namespace ImportaXML.Tests
                     Assert.Equal("Solicitada", grid.Rows[0].Cells["Estatus"].Value);
 
                     // The monitor's finished download shows on the next refresh.
-                    ConexionBD.Ejecutar("Update Descargas set IdEstatusDescarga = 5, FechaDescarga = Now() where IdPerfil = " + dos);
+                    ConexionBD.Ejecutar("Update Descargas set IdEstatusDescarga = 5, FechaDescarga = Now() where IdPerfil = (Select IdPerfil from Perfiles where RFC = 'RES020202BBB')");
                     resultados.ActualizarTabla();
                     Assert.Equal("Descargada", grid.Rows[0].Cells["Estatus"].Value);
                     Assert.NotEqual("", grid.Rows[0].Cells["Descarga"].Value);
-                }
-            });
-        }
-
-        [Fact]
-        public void Nueva_descarga_del_perfil_termina_en_el_mensaje_de_licencia()
-        {
-            Ui.En(() =>
-            {
-                int perfil = Entorno.Perfil("RES030303CCC");
-                using (var resultados = new frmResultados { IdPerfil = perfil })
-                using (var nueva = new frmNuevaDescarga { IdPerfil = resultados.IdPerfil })
-                {
-                    // The dialog frmResultados opens, shown here without its modal loop: its
-                    // DESCARGAR runs the licence check, which the stand-in refuses.
-                    resultados.Show();
-                    nueva.Show();
-                    Assert.Equal("RES030303CCC", Entorno.Control<TextBox>(nueva, "txtReceptor").Text);
-                    Entorno.Clic(nueva, "btnDescargar");
-                    Assert.Contains("La licencia de este software no se ha registrado o ha caducado. Reactive la licencia.", Entorno.Alertas());
-                    Assert.Equal("0", ConexionBD.GetValor("Select Count(*) from Descargas where IdPerfil = " + perfil));
-                    Assert.Equal("", nueva.Mensaje);
                 }
             });
         }

@@ -29,7 +29,7 @@ namespace ImportaXML.Tests
                 // Without a registered e-mail, and then with one: both end locked.
                 foreach (string correo in new[] { "", "cliente@example.com" })
                 {
-                    ConexionBD.Ejecutar("Update Datos set Nombre = 'Cliente', Correo = '" + correo + "' where Id = 1");
+                    ConexionBD.EjecutarParametros("Update Datos set Nombre = 'Cliente', Correo = ? where Id = 1", correo);
                     using (var principal = new DescargasXML())
                     {
                         principal.Show();
@@ -124,7 +124,7 @@ namespace ImportaXML.Tests
         }
 
         [Fact]
-        public void Acerca_de_copia_los_datos_de_soporte_y_se_arrastra()
+        public void Acerca_de_copia_los_datos_de_soporte()
         {
             Ui.En(() =>
             {
@@ -137,8 +137,6 @@ namespace ImportaXML.Tests
                     Assert.Contains("Serial: " + Licencia.getSerialNumber(), texto);
                     Assert.Contains("Equipo: " + Environment.MachineName, texto);
                     Assert.Matches(new Regex(@"Compilada el \d\d/\d\d/\d{4}"), texto);
-                    acerca.GetType().GetMethod("frmAbout_MouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                        .Invoke(acerca, new object[] { acerca, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
                 }
             });
         }

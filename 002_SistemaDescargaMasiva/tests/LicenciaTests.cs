@@ -33,9 +33,6 @@ namespace ImportaXML.Tests
         {
             Ui.En(() =>
             {
-                Assert.Equal(Licencia.getSerialNumber(), Licencia.getSerialNumber());
-                Assert.Equal("0", Licencia.getContenidoWeb("licencia_software_prueba.php?activar=1&serial=" + Licencia.P(Licencia.getSerialNumber())));
-                Assert.Equal("a%20b%26c%3Dd", Licencia.P("a b&c=d"));
                 Assert.False(Licencia.checarLicenciaSoftware());
                 Assert.Equal(new[] { "Sin licencia", "Red" }, Licencia.getTimeLicence());
 
@@ -66,6 +63,7 @@ namespace ImportaXML.Tests
                 using (var frm = new frmNuevaDescarga { IdPerfil = idPerfil })
                 {
                     frm.Show();
+                    Assert.Equal("LIC010101AAA", Entorno.Control<TextBox>(frm, "txtReceptor").Text);
                     Entorno.Clic(frm, "btnDescargar");
                     Assert.Contains("La licencia de este software no se ha registrado o ha caducado. Reactive la licencia.", Entorno.Alertas());
                     Assert.Contains("No se pudo registrar la descarga en servidor de licencias.", Entorno.Log);

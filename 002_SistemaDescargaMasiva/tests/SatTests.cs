@@ -29,26 +29,23 @@ namespace ImportaXML.Tests
             Entorno.Servidor("--paquete", "2");
         }
 
-        private static Dictionary<long, List<string>> Datos(int idPerfil)
+        /// <summary>A column of the last request.</summary>
+        private static string Campo(string columna)
         {
-            return ConexionBD.consulta("Select IdPerfil, RFC, PFX, Password, Carpeta from [Perfiles] where IdPerfil = " + idPerfil);
+            return ConexionBD.GetValor("Select " + columna + " from Descargas where IdDescarga = (Select Max(IdDescarga) from Descargas)");
         }
 
-        private static string Campo(int idDescarga, string columna)
+        /// <summary>The form's own process for the last profile, begun behind its licence check.</summary>
+        private static frmNuevaDescarga Descargar(string desde, string hasta)
         {
-            return ConexionBD.GetValor("Select " + columna + " from Descargas where IdDescarga = " + idDescarga);
-        }
-
-        /// <summary>The form's own process, begun behind its licence check.</summary>
-        private static frmNuevaDescarga Descargar(int idPerfil, string desde, string hasta)
-        {
-            var frm = new frmNuevaDescarga { IdPerfil = idPerfil };
+            var datos = ConexionBD.consulta("Select IdPerfil, RFC, PFX, Password, Carpeta from [Perfiles] where IdPerfil = (Select Max(IdPerfil) from Perfiles)");
+            var frm = new frmNuevaDescarga { IdPerfil = int.Parse(datos[0][0]) };
             frm.Show();
             Entorno.Control<RadioButton>(frm, "rdbEmitidas").Checked = true;
             Entorno.Control<DateTimePicker>(frm, "dtpFechaInicio").Value = DateTime.Parse(desde);
             Entorno.Control<DateTimePicker>(frm, "dtpFechaFin").Value = DateTime.Parse(hasta);
             typeof(frmNuevaDescarga).GetMethod("IniciarDescarga", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(frm, new object[] { Datos(idPerfil) });
+                .Invoke(frm, new object[] { datos });
             Assert.True(Ui.Esperar(() => frm.IsDisposed || !frm.Visible, 90000));
             return frm;
         }
@@ -58,19 +55,19 @@ namespace ImportaXML.Tests
         {
             Ui.En(() =>
             {
-                int idPerfil = Entorno.Perfil(Rfc);
-                frmNuevaDescarga frm = Descargar(idPerfil, "2024-03-01", "2024-03-31");
+                Entorno.Perfil(Rfc);
+                frmNuevaDescarga frm = Descargar("2024-03-01", "2024-03-31");
 
                 Assert.True(frm.DescargaRealizada, frm.Mensaje);
                 Assert.Equal(1, frm.TipoAlert);
                 Assert.Equal("Descarga completada. Se procesaron 2 paquetes.", frm.Mensaje);
-                Assert.Equal("5", Campo(frm.IdDescarga, "IdEstatusDescarga"));
-                Assert.Equal("3", Campo(frm.IdDescarga, "EstadoSolicitud"));
-                Assert.NotEqual("", Campo(frm.IdDescarga, "FechaDescarga"));
-                Assert.NotEqual("", Campo(frm.IdDescarga, "Token"));
-                Assert.Equal(2, Campo(frm.IdDescarga, "IdPaquete").Split(new[] { "<IdsPaquetes>" }, StringSplitOptions.RemoveEmptyEntries).Length);
+                Assert.Equal("5", Campo("IdEstatusDescarga"));
+                Assert.Equal("3", Campo("EstadoSolicitud"));
+                Assert.NotEqual("", Campo("FechaDescarga"));
+                Assert.NotEqual("", Campo("Token"));
+                Assert.Equal(2, Campo("IdPaquete").Split(new[] { "<IdsPaquetes>" }, StringSplitOptions.RemoveEmptyEntries).Length);
 
-                string carpeta = Path.Combine(ConexionBD.GetValor("Select Carpeta from Perfiles where IdPerfil = " + idPerfil), "2024-03-01_2024-03-31_" + Rfc);
+                string carpeta = Path.Combine(ConexionBD.GetValor("Select Carpeta from Perfiles where IdPerfil = (Select Max(IdPerfil) from Perfiles)"), "2024-03-01_2024-03-31_" + Rfc);
                 string[] archivos = Directory.GetFiles(carpeta).Select(Path.GetFileName).OrderBy(a => a).ToArray();
                 // Both packages' files stand in the folder, under their UUIDs; the one without a UUID is gone.
                 Assert.Equal(new[] { "AAAAAAAA-0000-4000-8000-000000000001.xml", "AAAAAAAA-0000-4000-8000-000000000002.xml",
@@ -84,10 +81,10 @@ namespace ImportaXML.Tests
         {
             Ui.En(() =>
             {
-                int idPerfil = Entorno.Perfil(Rfc);
+                Entorno.Perfil(Rfc);
                 ConexionBD.Ejecutar("UPDATE Descargas SET EstadoSolicitud = 3 WHERE EstadoSolicitud IN (1, 2)");
                 ConexionBD.EjecutarParametros("INSERT INTO Descargas (IdPerfil, FechaSolicitud, FechaInicio, FechaFin, RFCEmisor, RFCReceptor, EstadoSolicitud) "
-                    + "VALUES (" + idPerfil + ", ?, '2024-03-10', '2024-03-11', '" + Rfc + "', '', 1)", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                    + "SELECT Max(IdPerfil), ?, '2024-03-10', '2024-03-11', 'SAT010101AAA', '', 1 FROM Perfiles", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                 int idDescarga = ConexionBD.GetUltimoId();
 
                 // The request the monitor verifies is made as frmNuevaDescarga makes it.
@@ -100,7 +97,7 @@ namespace ImportaXML.Tests
                 DescargaMasiva.FechaFinal = "2024-03-11";
                 var certificado = DescargaMasiva.ObtenerCertificado();
                 string token = "WRAP access_token=\"" + System.Web.HttpUtility.UrlDecode(DescargaMasiva.ObtenerToken(certificado)) + "\"";
-                ConexionBD.EjecutarParametros("UPDATE Descargas SET IdSolicitud = ? WHERE IdDescarga = " + idDescarga,
+                ConexionBD.EjecutarParametros("UPDATE Descargas SET IdSolicitud = ? WHERE IdDescarga = (Select Max(IdDescarga) from Descargas)",
                     DescargaMasiva.GenerarSolicitud(certificado, token, idDescarga));
 
                 var ventana = new Form();
@@ -114,10 +111,10 @@ namespace ImportaXML.Tests
                 ventana.Close();
 
                 Assert.Equal(idDescarga, completada);
-                Assert.Equal("5", Campo(idDescarga, "IdEstatusDescarga"));
-                Assert.Equal("3", Campo(idDescarga, "EstadoSolicitud"));
-                Assert.NotEqual("", Campo(idDescarga, "UltimaVerificacion"));
-                string carpeta = Path.Combine(ConexionBD.GetValor("Select Carpeta from Perfiles where IdPerfil = " + idPerfil), "2024-03-10_2024-03-11_" + Rfc);
+                Assert.Equal("5", Campo("IdEstatusDescarga"));
+                Assert.Equal("3", Campo("EstadoSolicitud"));
+                Assert.NotEqual("", Campo("UltimaVerificacion"));
+                string carpeta = Path.Combine(ConexionBD.GetValor("Select Carpeta from Perfiles where IdPerfil = (Select Max(IdPerfil) from Perfiles)"), "2024-03-10_2024-03-11_" + Rfc);
                 Assert.Equal(2, Directory.GetFiles(carpeta, "AAAAAAAA-*.xml").Length);
             });
         }
@@ -128,30 +125,31 @@ namespace ImportaXML.Tests
             Ui.En(() =>
             {
                 // A request whose final date comes before the initial one.
-                int idPerfil = Entorno.Perfil(Rfc);
-                frmNuevaDescarga frm = Descargar(idPerfil, "2024-03-31", "2024-03-01");
+                Entorno.Perfil(Rfc);
+                frmNuevaDescarga frm = Descargar("2024-03-31", "2024-03-01");
                 Assert.Equal(3, frm.TipoAlert);
                 Assert.StartsWith("El SAT rechazó la operación: El SAT rechazó la solicitud [301]", frm.Mensaje);
-                Assert.Equal("2", Campo(frm.IdDescarga, "IdEstatusDescarga"));
-                Assert.Contains("fecha final", Campo(frm.IdDescarga, "Mensaje"));
+                Assert.Equal("2", Campo("IdEstatusDescarga"));
+                Assert.Contains("fecha final", Campo("Mensaje"));
 
                 // A period without CFDI: the verification answers EstadoSolicitud 5.
-                frm = Descargar(idPerfil, "2023-01-01", "2023-01-31");
+                frm = Descargar("2023-01-01", "2023-01-31");
                 Assert.StartsWith("El SAT rechazó la operación: El SAT rechazó la verificación [5000/5/5004]", frm.Mensaje);
-                Assert.Equal("2", Campo(frm.IdDescarga, "IdEstatusDescarga"));
-                Assert.Equal("5", Campo(frm.IdDescarga, "EstadoSolicitud"));
-                Assert.Equal("No se encontró la información", Campo(frm.IdDescarga, "Mensaje"));
-
-                // A wrong PFX password.
-                frm = Descargar(Entorno.Perfil(Rfc, "otra"), "2024-03-01", "2024-03-31");
-                Assert.Equal(3, frm.TipoAlert);
-                Assert.StartsWith("Error inesperado: ", frm.Mensaje);
+                Assert.Equal("2", Campo("IdEstatusDescarga"));
+                Assert.Equal("5", Campo("EstadoSolicitud"));
+                Assert.Equal("No se encontró la información", Campo("Mensaje"));
 
                 // The server down.
                 Entorno.Detener();
-                frm = Descargar(idPerfil, "2024-03-01", "2024-03-31");
+                frm = Descargar("2024-03-01", "2024-03-31");
                 Assert.StartsWith("Error de conexión con el SAT: ", frm.Mensaje);
                 Entorno.Servidor("--paquete", "2");
+
+                // A wrong PFX password.
+                Entorno.Perfil(Rfc, "otra");
+                frm = Descargar("2024-03-01", "2024-03-31");
+                Assert.Equal(3, frm.TipoAlert);
+                Assert.StartsWith("Error inesperado: ", frm.Mensaje);
             });
         }
 

@@ -73,8 +73,10 @@ namespace DataAccessTemplate.Core.Tests
                 db.Update("t_choque", new Dictionary<string, object> { { "nombre", "cambiado" } }, "id = @s0 AND nombre <> @s1",
                     new Dictionary<string, object> { { "s0", id2 }, { "s1", "cambiado" } });
 
-                Assert.Equal("a", db.ExecuteScalar<string>("SELECT nombre FROM t_choque WHERE id = " + id1));
-                Assert.Equal("cambiado", db.ExecuteScalar<string>("SELECT nombre FROM t_choque WHERE id = " + id2));
+                Assert.Equal("a", db.ExecuteScalar<string>("SELECT nombre FROM t_choque WHERE id = @id",
+                    new Dictionary<string, object> { { "id", id1 } }));
+                Assert.Equal("cambiado", db.ExecuteScalar<string>("SELECT nombre FROM t_choque WHERE id = @id",
+                    new Dictionary<string, object> { { "id", id2 } }));
             }
         }
 
