@@ -72,14 +72,14 @@ namespace DataAccessTemplate.Core.Tests
         {
             var claves = new Dictionary<string, string> { { "DB_HOST", "srv" }, { "DB_NAME", "base" }, { "DB_USER", "u" }, { "DB_PASSWORD", "p" } };
             Motores.Claves(claves);
-            Assert.Equal("Server=srv,1433;Database=base;User Id=u;Password=p;TrustServerCertificate=True;", ConnectionStringBuilder.Build(DatabaseType.SqlServer));
+            Assert.Equal("Server=srv,1433;Database=base;User Id=u;Password=p;", ConnectionStringBuilder.Build(DatabaseType.SqlServer));
             Assert.Equal("Server=srv;Port=3306;Database=base;Uid=u;Pwd=p;", ConnectionStringBuilder.Build(DatabaseType.MySql));
             Assert.Equal("Host=srv;Port=5432;Database=base;Username=u;Password=p;", ConnectionStringBuilder.Build(DatabaseType.PostgreSql));
 
             claves["DB_HOST"] = @"srv\SQLEXPRESS";
             claves["DB_PORT"] = "1500";
             Motores.Claves(claves);
-            Assert.Equal(@"Server=srv\SQLEXPRESS;Database=base;User Id=u;Password=p;TrustServerCertificate=True;", ConnectionStringBuilder.Build(DatabaseType.SqlServer));
+            Assert.Equal(@"Server=srv\SQLEXPRESS;Database=base;User Id=u;Password=p;", ConnectionStringBuilder.Build(DatabaseType.SqlServer));
             Motores.Claves(new Dictionary<string, string>());
         }
 
@@ -121,18 +121,23 @@ namespace DataAccessTemplate.Core.Tests
         }
 
         [Fact]
-        public void FechaSql_no_sigue_a_la_cultura()
+        public void FechaSql_y_numeros_no_siguen_a_la_cultura()
         {
             CultureInfo anterior = Thread.CurrentThread.CurrentCulture;
             CultureInfo cultura = (CultureInfo)CultureInfo.InvariantCulture.Clone();
             cultura.DateTimeFormat.TimeSeparator = ".";
             cultura.DateTimeFormat.DateSeparator = "/";
+            cultura.NumberFormat.NumberDecimalSeparator = ",";
+            cultura.NumberFormat.NumberGroupSeparator = ".";
             Thread.CurrentThread.CurrentCulture = cultura;
             try
             {
                 DateTime fecha = new DateTime(2024, 3, 5, 14, 7, 9);
                 Assert.Equal("2024-03-05 14:07:09", FormatHelper.FechaSql(fecha));
                 Assert.Equal("2024-03-05", FormatHelper.FechaSql(fecha, false));
+                Assert.Equal(3.5m, ConvertHelper.ToDecimal(3.5m));
+                Assert.Equal(3.5, ConvertHelper.ToDouble(3.5));
+                Assert.Equal(3.5m, FormatHelper.ParseMoneda(3.5m));
             }
             finally
             {

@@ -20,7 +20,7 @@ namespace DataAccessTemplate.Core.Conversions
             int result;
             // NumberStyles.Any accepts thousands separators and currency signs, so "1,234" reads
             // as 1234.
-            return int.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out result)
+            return int.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out result)
                 ? result : defaultValue;
         }
 
@@ -29,7 +29,7 @@ namespace DataAccessTemplate.Core.Conversions
             if (IsNullOrDbNull(value)) return defaultValue;
 
             long result;
-            return long.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out result)
+            return long.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out result)
                 ? result : defaultValue;
         }
 
@@ -38,7 +38,7 @@ namespace DataAccessTemplate.Core.Conversions
             if (IsNullOrDbNull(value)) return defaultValue;
 
             decimal result;
-            return decimal.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out result)
+            return decimal.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out result)
                 ? result : defaultValue;
         }
 
@@ -47,7 +47,7 @@ namespace DataAccessTemplate.Core.Conversions
             if (IsNullOrDbNull(value)) return defaultValue;
 
             double result;
-            return double.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out result)
+            return double.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out result)
                 ? result : defaultValue;
         }
 

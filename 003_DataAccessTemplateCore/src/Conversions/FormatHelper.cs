@@ -16,7 +16,7 @@ namespace DataAccessTemplate.Core.Conversions
             decimal resultado;
             // Commas are treated as thousands separators and removed, so "1,234.50" reads as
             // 1234.50; a comma used as the decimal mark is lost.
-            string texto = ConvertHelper.ToStringSafe(valor).Replace(",", string.Empty);
+            string texto = Convert.ToString(valor, CultureInfo.InvariantCulture).Replace(",", string.Empty);
 
             return decimal.TryParse(texto, NumberStyles.Any, CultureInfo.InvariantCulture, out resultado)
                 ? resultado : defaultValue;

@@ -29,15 +29,15 @@ namespace DataAccessTemplate.Core.Data
                     {
                         // A named instance is found through the instance name, so a port here
                         // would override it.
-                        return "Server=" + host + ";Database=" + database + ";User Id=" + user + ";Password=" + password
-                            + ";TrustServerCertificate=True;";
+                        return "Server=" + host + ";Database=" + database + ";User Id=" + user
+                            + ";Password=" + password + ";";
                     }
 
                     int port = EnvLoader.GetInt("DB_PORT", 1433);
                     // SQL Server puts the port after a comma, as "host,1433", not in a separate
                     // key.
                     return "Server=" + host + "," + port + ";Database=" + database + ";User Id=" + user
-                        + ";Password=" + password + ";TrustServerCertificate=True;";
+                        + ";Password=" + password + ";";
                 }
 
                 case DatabaseType.MySql:

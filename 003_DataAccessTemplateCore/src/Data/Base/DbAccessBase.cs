@@ -476,17 +476,22 @@ namespace DataAccessTemplate.Core.Data.Base
                 return;
             }
 
+            _disposed = true;
+
             if (disposing)
             {
-                RollbackTransaction();
-
-                if (_connection != null)
+                try
                 {
-                    _connection.Dispose();
+                    RollbackTransaction();
+                }
+                finally
+                {
+                    if (_connection != null)
+                    {
+                        _connection.Dispose();
+                    }
                 }
             }
-
-            _disposed = true;
         }
     }
 }
