@@ -134,7 +134,7 @@ namespace DataAccessTemplate.WinForms
                     && anchos.ContainsKey(_recortable))
                 {
                     anchos[_recortable] = Math.Max(
-                        MinimoRecortable, anchos[_recortable] - exceso);
+                        Math.Min(MinimoRecortable, anchos[_recortable]), anchos[_recortable] - exceso);
                 }
 
                 _barra.SuspendLayout();

@@ -114,9 +114,6 @@ namespace DataAccessTemplate.WinForms
             {
                 if (_cargada)
                     return;
-                // Marked loaded before the try, so an exception inside still counts as the one
-                // attempt.
-                _cargada = true;
 
                 try
                 {
@@ -179,6 +176,9 @@ namespace DataAccessTemplate.WinForms
                     // embedded font.
                     _familia = null;
                 }
+                // Marked loaded only once the family is set, so the unlocked test never sees a
+                // load still in progress; a failure above still counts as the one attempt.
+                _cargada = true;
             }
         }
 

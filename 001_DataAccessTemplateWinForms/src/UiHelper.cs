@@ -38,8 +38,12 @@ namespace DataAccessTemplate.WinForms
             // FileAccess.Read: Se abre para lectura únicamente.
             using (var flujo = new FileStream(rutaArchivo, FileMode.Open, FileAccess.Read))
             {
+                // The image reads its stream for as long as it lives, so it gets a copy in memory
+                // and the file is closed.
+                var memoria = new MemoryStream();
+                flujo.CopyTo(memoria);
                 // Image.FromStream: objeto que lee la imagen del flujo
-                CambiarImagen(picture, Image.FromStream(flujo));
+                CambiarImagen(picture, Image.FromStream(memoria));
             }
         }
 
@@ -53,10 +57,9 @@ namespace DataAccessTemplate.WinForms
                 return;
             }
 
-            using (var memoria = new MemoryStream(datos))
-            {
-                CambiarImagen(picture, Image.FromStream(memoria));
-            }
+            // Not disposed: the image reads from this stream for as long as it lives.
+            var memoria = new MemoryStream(datos);
+            CambiarImagen(picture, Image.FromStream(memoria));
         }
 
         /// <summary>Estandar de asignar una imagen al PB. Con limpieza de la imagen previa</summary>

@@ -741,6 +741,7 @@ namespace DataAccessTemplate.WinForms
                 _mdiClient.Resize -= MdiClient_Resize;
 
             _registro.Remove(_form);
+            _tipMaximizar?.Dispose();
 
             // A copy of the dictionary is iterated, so the unsubscribing loop is not affected by
             // changes to the live collection.

@@ -57,6 +57,8 @@ namespace DataAccessTemplate.WinForms
                 Location = new Point(pnlTop.Width - 30, 0),
                 Anchor = AnchorStyles.Top | AnchorStyles.Right,
                 Margin = new Padding(0),
+                // Out of the tab order, so the focus starts on the first option and Enter gives 0.
+                TabStop = false,
                 UseVisualStyleBackColor = false
             };
             btnClose.FlatAppearance.BorderSize = 0;

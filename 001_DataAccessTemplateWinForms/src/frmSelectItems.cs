@@ -65,6 +65,8 @@ namespace DataAccessTemplate.WinForms
                 Size = new Size(30, 30),
                 Location = new Point(pnlTop.Width - 30, 0),
                 Anchor = AnchorStyles.Top | AnchorStyles.Right,
+                // Out of the tab order, so Enter reaches the AcceptButton.
+                TabStop = false,
                 UseVisualStyleBackColor = false
             };
             btnClose.FlatAppearance.BorderSize = 0;

@@ -75,6 +75,10 @@ namespace DataAccessTemplate.WinForms.Tests
 
                 Ui.AlAbrirse<frmQuestion>(f => f.AcceptButton.PerformClick());
                 Assert.Equal(0, frmQuestion.Preguntar("Título", "Solo aceptar"));
+
+                // Enter pulsa el botón que tiene el foco al abrirse, o si no el AcceptButton.
+                Ui.AlAbrirse<frmQuestion>(f => (f.ActiveControl as IButtonControl ?? f.AcceptButton).PerformClick());
+                Assert.Equal(0, frmQuestion.Preguntar("Título", "¿Seguro?", "Sí", "No"));
             });
         }
 
@@ -102,7 +106,7 @@ namespace DataAccessTemplate.WinForms.Tests
                 Assert.Equal(new List<object> { 9 }, frmSelectItems.Seleccionar("Seleccione un Perfil", tabla, new[] { "RFC", "Nombre" }, false, false));
                 Assert.Equal("BBB010101BBB - Dos", texto);
 
-                Ui.AlAbrirse<frmSelectItems>(f => f.AcceptButton.PerformClick());
+                Ui.AlAbrirse<frmSelectItems>(f => (f.ActiveControl as IButtonControl ?? f.AcceptButton).PerformClick());
                 Assert.Equal(new List<object> { 7, 9 }, frmSelectItems.Seleccionar("Todos", tabla, new[] { "RFC" }, true, true));
 
                 Ui.AlAbrirse<frmSelectItems>(f => f.CancelButton.PerformClick());
