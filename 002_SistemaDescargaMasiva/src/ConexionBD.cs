@@ -238,7 +238,7 @@ namespace SistemaDescargaMasiva
             }
         }
 
-        public static void EjecutarBlob(string query, byte[] datos)
+        public static string EjecutarBlob(string query, byte[] datos)
         {
             EnsureConexion();
             using (var cmd = new OleDbCommand(query, _conexion))
@@ -247,10 +247,12 @@ namespace SistemaDescargaMasiva
                 try
                 {
                     cmd.ExecuteNonQuery();
+                    return "Correcto";
                 }
                 catch (OleDbException ex)
                 {
                     Logger.Error("Error BD EjecutarBlob", ex);
+                    return ex.Message;
                 }
             }
         }
@@ -403,7 +405,7 @@ namespace SistemaDescargaMasiva
             {
                 // The cast throws when there is no DescargasXML MDI parent, which is what sends
                 // the form to the catch branch.
-                DescargasXML main = (DescargasXML)formulario.MdiParent;
+                DescargasXML main = (DescargasXML)formulario.MdiParent ?? throw new InvalidCastException();
                 formulario.Size = Screen.PrimaryScreen.WorkingArea.Size;
             }
             catch

@@ -27,11 +27,16 @@ namespace SistemaDescargaMasiva
             // Parsing uses the current culture, so the decimal separator depends on the machine's
             // settings.
             if (!double.TryParse(num, out d)) return string.Empty;
+            // The amount is rounded to cents first, so 12.996 carries into TRECE PESOS instead of
+            // giving 100/100; a negative amount says "MENOS" before its absolute value.
+            d = Math.Round(d, 2);
+            string signo = d < 0 ? "MENOS " : string.Empty;
+            d = Math.Abs(d);
             long partEntera = System.Convert.ToInt64(Math.Truncate(d));
-            // The cents are rounded from the remainder after dropping the whole part, for example
-            // 12.345 gives 34.5, which the conversion rounds to 34.
+            // The cents are the remainder after dropping the whole part, for example 12.34 gives
+            // 34.
             int partDecimal = System.Convert.ToInt32(Math.Round((d - partEntera) * 100, 2));
-            string res = NumATexto(System.Convert.ToDouble(partEntera)) + " PESOS";
+            string res = signo + NumATexto(System.Convert.ToDouble(partEntera)) + " PESOS";
             // Zero cents add no cents text at all, so "12" gives "DOCE PESOS".
             if (partDecimal > 0) res += " CON " + partDecimal + "/100 MXN";
             return res;

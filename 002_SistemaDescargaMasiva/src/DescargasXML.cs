@@ -266,8 +266,8 @@ namespace SistemaDescargaMasiva
         private void cmdAcercade_Click(object sender, EventArgs e)
         {
 
-            frmAbout formAbout = new frmAbout();
-            formAbout.ShowDialog();
+            using (frmAbout formAbout = new frmAbout())
+                formAbout.ShowDialog();
         }
 
         private void cmdCerrar_Click(object sender, EventArgs e)

@@ -263,9 +263,7 @@ namespace SistemaDescargaMasiva
                 var doc = new XmlDocument();
                 doc.Load(ruta);
                 var ns     = CrearNamespaceManager(doc);
-                // The cfdi prefix here only binds to the version 4 namespace. A version 3.3 file
-                // whose addenda sits under the cfd/3 namespace will not match and gives "SIN
-                // INFO".
+                // The cfdi prefix binds to the file's version, so a 3.3 addenda is found too.
                 XmlNode pnr = doc.SelectSingleNode("//cfdi:Addenda//*[local-name()='PNR']", ns);
                 if (pnr != null && !string.IsNullOrWhiteSpace(pnr.InnerText))
                     return pnr.InnerText.Trim();
@@ -311,7 +309,7 @@ namespace SistemaDescargaMasiva
                 ["Percepciones"]            = formato != "minimo" ? (object)GetPercepciones(ruta) : GetTotalPercepciones(ruta),
                 ["TotalPercepciones"]       = BuscarValor(ruta, "nomina12:Percepciones", "TotalSueldos"),
                 ["Deducciones"]             = formato != "minimo" ? (object)GetDeducciones(ruta) : GetTotalDeducciones(ruta),
-                ["TotalDeducciones"]        = BuscarValor(ruta, "nomina12:Deducciones", "TotalImpuestosRetenidos"),
+                ["TotalDeducciones"]        = BuscarValor(ruta, "nomina12:Nomina",      "TotalDeducciones"),
                 ["OtrosPagos"]              = GetOtrosPagos(ruta),
                 ["Descuento_Total"]         = BuscarValor(ruta, "cfdi:Comprobante", "Descuento"),
                 ["Total"]                   = BuscarValor(ruta, "cfdi:Comprobante", "Total"),
@@ -1082,9 +1080,10 @@ namespace SistemaDescargaMasiva
         private static XmlNamespaceManager CrearNamespaceManager(XmlDocument doc)
         {
             var ns = new XmlNamespaceManager(doc.NameTable);
-            // The cfdi prefix binds to version 4 only. XPath that uses cfdi: through this manager
-            // finds no nodes in version 3.3 files, which instead need the cfdi3 prefix.
-            ns.AddNamespace("cfdi",     "http://www.sat.gob.mx/cfd/4");
+            // The cfdi prefix binds to the file's own version, 3.3 or 4, so the same XPath reads
+            // both.
+            ns.AddNamespace("cfdi",     doc.DocumentElement?.NamespaceURI == "http://www.sat.gob.mx/cfd/3"
+                ? "http://www.sat.gob.mx/cfd/3" : "http://www.sat.gob.mx/cfd/4");
             ns.AddNamespace("cfdi3",    "http://www.sat.gob.mx/cfd/3");
             ns.AddNamespace("tfd",      "http://www.sat.gob.mx/TimbreFiscalDigital");
             ns.AddNamespace("nomina12", "http://www.sat.gob.mx/nomina12");

@@ -14,11 +14,13 @@ namespace ImportaXML.Tests
             string ns = version == "4.0" ? "http://www.sat.gob.mx/cfd/4" : "http://www.sat.gob.mx/cfd/3";
             string nomina = tipo != "N" ? "" :
                 "<nomina12:Nomina xmlns:nomina12=\"http://www.sat.gob.mx/nomina12\" Version=\"1.2\" FechaPago=\"" + fecha.Substring(0, 10)
-                + "\" FechaInicialPago=\"2024-03-01\" FechaFinalPago=\"2024-03-15\" TotalPercepciones=\"" + total + "\">"
+                + "\" FechaInicialPago=\"2024-03-01\" FechaFinalPago=\"2024-03-15\" TotalPercepciones=\"" + total + "\" TotalDeducciones=\"200.00\">"
                 + "<nomina12:Emisor RegistroPatronal=\"Y1234567890\"/>"
                 + "<nomina12:Receptor Curp=\"XEXX010101HNEXXXA4\" NumEmpleado=\"7\" TipoJornada=\"01\" Puesto=\"Analista\"/>"
                 + "<nomina12:Percepciones TotalSueldos=\"" + total + "\"><nomina12:Percepcion TipoPercepcion=\"001\" Clave=\"001\" Concepto=\"Sueldo\" ImporteGravado=\"" + total + "\" ImporteExento=\"0\"/></nomina12:Percepciones>"
-                + "<nomina12:Deducciones TotalImpuestosRetenidos=\"0\"/>"
+                + "<nomina12:Deducciones TotalOtrasDeducciones=\"150.00\" TotalImpuestosRetenidos=\"50.00\">"
+                + "<nomina12:Deduccion TipoDeduccion=\"001\" Clave=\"001\" Concepto=\"IMSS\" Importe=\"150.00\"/>"
+                + "<nomina12:Deduccion TipoDeduccion=\"002\" Clave=\"002\" Concepto=\"ISR\" Importe=\"50.00\"/></nomina12:Deducciones>"
                 + "</nomina12:Nomina>";
             string xml = "<?xml version=\"1.0\" encoding=\"utf-8\"?>"
                 + "<cfdi:Comprobante xmlns:cfdi=\"" + ns + "\" Version=\"" + version + "\" Serie=\"A\" Folio=\"" + nombre + "\" Fecha=\"" + fecha

@@ -61,6 +61,7 @@ namespace ImportaXML.Tests
             Assert.NotEqual("Correcto", mensaje);
             Assert.Contains("NoExiste", mensaje);
             Assert.NotEqual("Correcto", ConexionBD.EjecutarParametros("Update NoExiste set x = ?", "1"));
+            Assert.NotEqual("Correcto", ConexionBD.EjecutarBlob("Update NoExiste set x = ?", new byte[] { 1 }));
             DataTable tabla = ConexionBD.AbrirTabla("Select * from NoExiste");
             Assert.Equal(0, tabla.Rows.Count);
             Assert.Null(ConexionBD.AbrirReader("Select * from NoExiste"));

@@ -149,6 +149,8 @@ namespace ImportaXML.Tests
             Assert.Equal("VEINTIUNO PESOS", conv.EnLetras("21"));
             Assert.Equal("UN MILLÓN QUINIENTOS PESOS CON 1/100 MXN", conv.EnLetras("1000500.01"));
             Assert.Equal("", conv.EnLetras("doce"));
+            Assert.Equal("TRECE PESOS", conv.EnLetras("12.996"));
+            Assert.Equal("MENOS DOCE PESOS CON 50/100 MXN", conv.EnLetras("-12.5"));
         }
     }
 }

@@ -138,6 +138,12 @@ namespace ImportaXML.Tests
                                 string[] celdas = hoja.RangeUsed().Cells().Select(c => c.GetString().ToLower()).ToArray();
                                 foreach (string uuid in tipos[tipo])
                                     Assert.Contains(uuid, celdas);
+                                // La factura 3.3 da su concepto como la 4.0, y la nómina el total de todas sus deducciones.
+                                var encabezados = hoja.Row(1).CellsUsed().Select(c => c.GetString()).ToList();
+                                var fila = hoja.RowsUsed().First(r => r.CellsUsed().Any(c => c.GetString().ToLower() == tipos[tipo][0]));
+                                string columna = tipo == 2 ? "Total Deducciones" : formato == 0 ? "N° Partida" : "Descripcion";
+                                if (tipo == 0 || tipo == 2)
+                                    Assert.Equal(tipo == 2 ? "200.00" : formato == 0 ? "1" : "Servicio", fila.Cell(encabezados.IndexOf(columna) + 1).GetString());
                             }
                         }
                     }
@@ -178,6 +184,7 @@ namespace ImportaXML.Tests
             }
             Assert.Equal("Sueldo", n33.Percepciones.Single().Concepto);
             Assert.Equal("700.00", nomina40.TotalSueldos);
+            Assert.Equal("200.00", nomina40.TotalDeducciones);
         }
 
         [Fact]

@@ -65,7 +65,7 @@ namespace SistemaDescargaMasiva.Readers
                 FechaInicioRelLaboral = Attr(receptorNom, "FechaInicioRelLaboral"),
                 SalarioDiarioIntegrado = Attr(receptorNom, "SalarioDiarioIntegrado"),
                 TotalSueldos = Attr(totPerc, "TotalSueldos"),
-                TotalDeducciones = Attr(totDed, "TotalImpuestosRetenidos"),
+                TotalDeducciones = Attr(nomina, "TotalDeducciones"),
                 Descuentos = Attr(root, "Descuento", "0"),
                 Total = Attr(root, "Total"),
                 SelloCFD = Attr(timbre, "SelloCFD"), RfcProvCertif = Attr(timbre, "RfcProvCertif"),
