@@ -138,12 +138,14 @@ namespace ImportaXML.Tests
                                 string[] celdas = hoja.RangeUsed().Cells().Select(c => c.GetString().ToLower()).ToArray();
                                 foreach (string uuid in tipos[tipo])
                                     Assert.Contains(uuid, celdas);
-                                // La factura 3.3 da su concepto como la 4.0, y la nómina el total de todas sus deducciones.
+                                // La factura 3.3 da su concepto como la 4.0 (su cuenta en el mínimo, su descripción en el
+                                // completo), y la nómina el total de todas sus deducciones.
                                 var encabezados = hoja.Row(1).CellsUsed().Select(c => c.GetString()).ToList();
                                 var fila = hoja.RowsUsed().First(r => r.CellsUsed().Any(c => c.GetString().ToLower() == tipos[tipo][0]));
-                                string columna = tipo == 2 ? "Total Deducciones" : formato == 0 ? "N° Partida" : "Descripcion";
-                                if (tipo == 0 || tipo == 2)
-                                    Assert.Equal(tipo == 2 ? "200.00" : formato == 0 ? "1" : "Servicio", fila.Cell(encabezados.IndexOf(columna) + 1).GetString());
+                                if (tipo == 0)
+                                    Assert.Equal(formato == 0 ? "1" : "Servicio", fila.Cell(encabezados.IndexOf(formato == 0 ? "N° Partida" : "Descripcion") + 1).GetString());
+                                if (tipo == 2)
+                                    Assert.Equal("200.00", fila.Cell(encabezados.IndexOf("Total Deducciones") + 1).GetString());
                             }
                         }
                     }
