@@ -180,6 +180,7 @@ namespace SistemaDescargaMasiva
                     || _conexion.State == ConnectionState.Broken)
                 {
                     Logger.Advertencia("Conexión a BD caída o nula — reconectando.");
+                    _conexion?.Dispose();
                     Ini();
                 }
             }
