@@ -88,7 +88,7 @@ namespace SistemaDescargaMasiva
             };
 
             string elegida = null;
-            DateTime libre = DateTime.MinValue;
+            DateTime masReciente = DateTime.MinValue;
 
             foreach (string carpeta in carpetas)
             {
@@ -110,10 +110,10 @@ namespace SistemaDescargaMasiva
                     DateTime fecha = File.GetLastWriteTime(mdb);
                     // Picks the most recently written file; with none found, elegida stays null
                     // and the caller falls back.
-                    if (fecha > libre)
+                    if (fecha > masReciente)
                     {
                         elegida = mdb;
-                        libre = fecha;
+                        masReciente = fecha;
                     }
                 }
                 catch { }

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Web;
 using System.Xml;
-using SistemaDescargaMasiva;
 using DataAccessTemplate.WinForms;
 
 namespace SistemaDescargaMasiva
@@ -176,12 +175,12 @@ namespace SistemaDescargaMasiva
                                                      HttpUtility.UrlDecode(token));
 
                 // Verificar estado
-                string idPaquete = DescargaMasiva.ValidarSolicitud(
+                string idsPaquetes = DescargaMasiva.ValidarSolicitud(
                     certificadoSat, authorization, idSolicitud, idDescarga);
 
-                // An empty package id means the SAT has not finished; the request stays pending
+                // An empty package id list means the SAT has not finished; the request stays pending
                 // and is checked again next cycle.
-                if (string.IsNullOrEmpty(idPaquete))
+                if (string.IsNullOrEmpty(idsPaquetes))
                 {
                     Logger.Info($"Monitor: descarga {idDescarga} aún no lista en el SAT.");
                     return;
@@ -194,19 +193,19 @@ namespace SistemaDescargaMasiva
                 ConexionBD.ejecutaConsultaParametros(
                     $"UPDATE descargas SET idPaquete = ?, IdEstatusDescarga = 4 " +
                     $"WHERE idDescarga = {idDescarga}",
-                    idPaquete);
+                    idsPaquetes);
 
                 // Descargar paquetes (un IdSolicitud puede tener varios idPaquete)
-                List<string> paquetes = ExtraerIdsPaquetes(idPaquete);
+                List<string> paquetes = ExtraerIdsPaquetes(idsPaquetes);
 
                 // Each package is saved as it arrives; a failure midway leaves the status at 4 and
                 // the earlier packages already saved.
                 foreach (string id in paquetes)
                 {
-                    string outOfMemory = DescargaMasiva.DescargarPaquete(
+                    string paqueteB64 = DescargaMasiva.DescargarPaquete(
                         certificadoSat, authorization, id);
 
-                    DescargaMasiva.GuardarSolicitud(id, outOfMemory);
+                    DescargaMasiva.GuardarSolicitud(id, paqueteB64);
                 }
 
                 ConexionBD.ejecutaConsulta(

@@ -30,8 +30,8 @@ namespace SistemaDescargaMasiva
             // Dates arrive as bare days; the suffixes make the range cover both whole days, e.g.
             // "2024-01-01" becomes 2024-01-01T00:00:00 and "2024-01-31" becomes
             // 2024-01-31T23:59:59.
-            string fechaInicial2 = fechaInicial + "T00:00:00";
-            string fechaFinal2 = fechaFinal + "T23:59:59";
+            string fechaHoraInicial = fechaInicial + "T00:00:00";
+            string fechaHoraFinal = fechaFinal + "T23:59:59";
 
             // The element name decides both the operation and which side of the invoice the RFC
             // filters: emitter for issued, receptor for received.
@@ -49,8 +49,8 @@ namespace SistemaDescargaMasiva
                 + "<des:solicitud"
                 + (esEmitida ? " RfcEmisor=\"" + rfcEmisor + "\"" : " RfcReceptor=\"" + rfcReceptor + "\"")
                 + " RfcSolicitante=\"" + rfcSolicitante + "\""
-                + " FechaInicial=\"" + fechaInicial2 + "\""
-                + " FechaFinal=\"" + fechaFinal2 + "\""
+                + " FechaInicial=\"" + fechaHoraInicial + "\""
+                + " FechaFinal=\"" + fechaHoraFinal + "\""
                 + " EstadoComprobante=\"" + estadoComprobante + "\""
                 + " TipoSolicitud=\"" + tipoSolicitud + "\">"
                 + receptores
@@ -78,8 +78,8 @@ namespace SistemaDescargaMasiva
                 + "<des:" + nombreElemento + ">"
                 + "<des:solicitud" + atributosSolicitud
                 + " RfcSolicitante=\"" + rfcSolicitante + "\""
-                + " FechaInicial=\"" + fechaInicial2 + "\""
-                + " FechaFinal=\"" + fechaFinal2 + "\""
+                + " FechaInicial=\"" + fechaHoraInicial + "\""
+                + " FechaFinal=\"" + fechaHoraFinal + "\""
                 + " EstadoComprobante=\"" + estadoComprobante + "\""
                 + " TipoSolicitud=\"" + tipoSolicitud + "\">"
                 + receptores
@@ -90,7 +90,7 @@ namespace SistemaDescargaMasiva
 
             Logger.Info("Solicitud generada: emisor=" + rfcEmisor + ", receptor=" + rfcReceptor
                 + ", tipo=" + tipoSolicitud + ", estado=" + estadoComprobante
-                + ", " + fechaInicial2 + " → " + fechaFinal2);
+                + ", " + fechaHoraInicial + " → " + fechaHoraFinal);
         }
 
         // ------------------------------------------------------------------ //

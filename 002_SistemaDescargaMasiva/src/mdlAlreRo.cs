@@ -12,48 +12,48 @@ namespace SistemaDescargaMasiva
     /// </summary>
     public class mdlAlreRo
     {
-        private static int IdT;
-        private static int O;
-        private static string I;
-        private static int y;
-        private static bool escte;
-        private static string C;
+        private static int _idTooling;
+        private static int _opt;
+        private static string _ids;
+        private static int _y;
+        private static bool _esCte;
+        private static string _cad;
         public static DescargasXML Main;
 
         public static int Y
         {
-            get { return y; }
-            set { y = value; }
+            get { return _y; }
+            set { _y = value; }
         }
 
         public static int IdTooling
         {
-            get { return IdT; }
-            set { IdT = value; }
+            get { return _idTooling; }
+            set { _idTooling = value; }
         }
 
         public static bool EsCte
         {
-            get { return escte; }
-            set { escte = value; }
+            get { return _esCte; }
+            set { _esCte = value; }
         }
 
         public static string IDs
         {
-            get { return I; }
-            set { I = value; }
+            get { return _ids; }
+            set { _ids = value; }
         }
 
         public static string Cad
         {
-            get { return C; }
-            set { C = value; }
+            get { return _cad; }
+            set { _cad = value; }
         }
 
         public static int Opt
         {
-            get { return O; }
-            set { O = value; }
+            get { return _opt; }
+            set { _opt = value; }
         }
 
         public enum DuracionMensaje
