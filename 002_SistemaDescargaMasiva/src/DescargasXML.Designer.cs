@@ -129,7 +129,7 @@ namespace SistemaDescargaMasiva
             this.btnPerfiles.TabIndex = 36;
             this.btnPerfiles.Text = "PERFILES";
             this.btnPerfiles.UseVisualStyleBackColor = false;
-            this.btnPerfiles.Click += new System.EventHandler(this.button1_Click);
+            this.btnPerfiles.Click += new System.EventHandler(this.btnPerfiles_Click);
             // 
             // btnNuevaFormula
             // 
@@ -186,7 +186,7 @@ namespace SistemaDescargaMasiva
             this.btnConfiguracion.Size = new System.Drawing.Size(30, 30);
             this.btnConfiguracion.TabIndex = 52;
             this.btnConfiguracion.UseVisualStyleBackColor = false;
-            this.btnConfiguracion.Click += new System.EventHandler(this.button2_Click);
+            this.btnConfiguracion.Click += new System.EventHandler(this.btnConfiguracion_Click);
             // 
             // btnActivarSW
             // 
@@ -266,7 +266,7 @@ namespace SistemaDescargaMasiva
             this.btnBuscar.TabIndex = 70;
             this.btnBuscar.Text = "6";
             this.btnBuscar.UseVisualStyleBackColor = false;
-            this.btnBuscar.Click += new System.EventHandler(this.pictureBox1_Click);
+            this.btnBuscar.Click += new System.EventHandler(this.btnBuscar_Click);
             // 
             // btnView
             // 

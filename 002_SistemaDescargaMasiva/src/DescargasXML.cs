@@ -275,7 +275,7 @@ namespace SistemaDescargaMasiva
             Application.ExitThread();
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnPerfiles_Click(object sender, EventArgs e)
         {
 
             if (frmPerfiles == null || frmPerfiles.IsDisposed)
@@ -286,7 +286,7 @@ namespace SistemaDescargaMasiva
             muestraForma(frmPerfiles);
         }
 
-        private void pictureBox1_Click(object sender, EventArgs e)
+        private void btnBuscar_Click(object sender, EventArgs e)
         {
             try
             {
@@ -336,7 +336,7 @@ namespace SistemaDescargaMasiva
             }
         }
 
-        void muestraResultados(int idPerlfil)
+        void muestraResultados(int idPerfil)
         {
             // Recover a results form opened elsewhere before deciding whether to create one, so
             // two results windows never coexist.
@@ -345,7 +345,7 @@ namespace SistemaDescargaMasiva
 
             // The same profile is already open in the results form, so bring that form forward
             // instead of reloading it or touching the database.
-            if (frmRes != null && !frmRes.IsDisposed && frmRes.IdPerfil == idPerlfil)
+            if (frmRes != null && !frmRes.IsDisposed && frmRes.IdPerfil == idPerfil)
             {
                 muestraForma(frmRes);
                 return;
@@ -358,26 +358,24 @@ namespace SistemaDescargaMasiva
             if (frmEraNuevo)
             {
                 frmRes = new frmResultados();
-                frmRes.IdPerfil = idPerlfil;
+                frmRes.IdPerfil = idPerfil;
             }
 
             ConexionBD.Ini();
 
-            string lbl = ConexionBD.GetValue("Select  Nombre from [Perfiles] where IdPerfil = " + idPerlfil.ToString());
-            lblPerfilSeleccionado.Text = lbl;
+            lblPerfilSeleccionado.Text = ConexionBD.GetValue("Select  Nombre from [Perfiles] where IdPerfil = " + idPerfil.ToString());
 
-            lbl = ConexionBD.GetValue("Select  RFC from [Perfiles] where IdPerfil = " + idPerlfil.ToString());
-            lblRFC.Text = lbl;
+            lblRFC.Text = ConexionBD.GetValue("Select  RFC from [Perfiles] where IdPerfil = " + idPerfil.ToString());
 
             // Clear the flag on every profile first, then set it on the chosen one, so exactly one
             // profile is EnUso. Swapping these two statements would leave no active profile.
             ConexionBD.ejecutaConsulta("Update [Perfiles] set EnUSO = false");
-            ConexionBD.ejecutaConsulta("Update [Perfiles] set EnUSO = true where IdPerfil = " + idPerlfil.ToString());
+            ConexionBD.ejecutaConsulta("Update [Perfiles] set EnUSO = true where IdPerfil = " + idPerfil.ToString());
             tienePFX();
 
 
             if (!frmEraNuevo)
-                frmRes.CambiarPerfil(idPerlfil);
+                frmRes.CambiarPerfil(idPerfil);
 
             muestraForma(frmRes);
 
@@ -435,7 +433,7 @@ namespace SistemaDescargaMasiva
             }
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void btnConfiguracion_Click(object sender, EventArgs e)
         {
             if (frmUtilerias == null || frmUtilerias.IsDisposed)
                 frmUtilerias = new frmUtilerias();

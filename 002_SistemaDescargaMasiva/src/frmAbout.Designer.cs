@@ -280,7 +280,7 @@ namespace SistemaDescargaMasiva
             this.linkCorreo.TabIndex = 14;
             this.linkCorreo.TabStop = true;
             this.linkCorreo.Text = "contacto@soporte.example";
-            this.linkCorreo.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel2_LinkClicked);
+            this.linkCorreo.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkCorreo_LinkClicked);
             // 
             // lblWebTitulo
             // 
@@ -304,7 +304,7 @@ namespace SistemaDescargaMasiva
             this.linkPag.TabIndex = 16;
             this.linkPag.TabStop = true;
             this.linkPag.Text = "https://importaxml.soporte.example";
-            this.linkPag.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
+            this.linkPag.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkPag_LinkClicked);
             // 
             // lblLegal
             // 

@@ -88,12 +88,12 @@ namespace SistemaDescargaMasiva
             SendMessage(this.Handle, 0x112, 0xf012, 0);
         }
 
-        private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void linkPag_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             try { Process.Start(linkPag.Text); } catch { }
         }
 
-        private void linkLabel2_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void linkCorreo_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             try { Process.Start("mailto:" + linkCorreo.Text); } catch { }
         }
