@@ -97,12 +97,7 @@ namespace DataAccessTemplate.WinForms
         {
             // The filter lists image extensions only; the file content is not checked before
             // loading.
-            var openFileDialogStandar = new OpenFileDialog
-            {
-                Filter = "Imagenes|*.jpg;*.jpeg;*.png;*.bmp;*.gif"
-            };
-
-            using (var dlg = openFileDialogStandar)
+            using (var dlg = new OpenFileDialog { Filter = "Imagenes|*.jpg;*.jpeg;*.png;*.bmp;*.gif" })
             {
                 if (dlg.ShowDialog() != DialogResult.OK)
                     return null;

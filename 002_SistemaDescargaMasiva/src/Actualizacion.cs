@@ -15,7 +15,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using SistemaDescargaMasiva;
 
 namespace SistemaDescargaMasiva
 {

@@ -2,9 +2,6 @@ using System;
 
 namespace SistemaDescargaMasiva
 {
-    using System;
-
-
     public class Conv
     {
 

@@ -69,7 +69,7 @@ namespace SistemaDescargaMasiva
             // invoices, even if RfcReceptor is also set.
             string action = esEmitidos ? ActionSolicitudEmitidos : ActionSolicitudRecibidos;
             Logger.Info($"Generando solicitud {(esEmitidos ? "emitidos" : "recibidos")}: {FechaInicial} → {FechaFinal}");
-            var peticion = new SistemaDescargaMasiva.Solicitud(UrlSolicitud, action)
+            var peticion = new Solicitud(UrlSolicitud, action)
             {
                 IdDescarga = idDescarga
             };
@@ -283,7 +283,7 @@ namespace SistemaDescargaMasiva
             // Unlike the digested fragment, the signature block is placed inside peticionDescarga
             // here.
             xml += "<des:peticionDescarga IdPaquete=\"" + idPaquete + "\" RfcSolicitante=\"" + rfcSolicitante + "\">";
-            xml += SistemaDescargaMasiva.Solicitud.BuildFirmaXml(digest, signature, certificate);
+            xml += Solicitud.BuildFirmaXml(digest, signature, certificate);
             xml += "</des:peticionDescarga>";
             xml += "</des:PeticionDescargaMasivaTercerosEntrada>";
             xml += "</s:Body>";

@@ -115,7 +115,7 @@ namespace SistemaDescargaMasiva
         private static HttpWebRequest CrearRequest(string url, string soapAction)
         {
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
-            req.Timeout = 120_000; // 120s
+            req.Timeout = TimeoutMs;
             req.Method = "POST";
             req.ContentType = "text/xml; charset=utf-8";
             req.Headers.Add("SOAPAction", soapAction);
