@@ -58,7 +58,7 @@ namespace SistemaDescargaMasiva
 
             // Store the detected local version in the registry under the DM\DXML settings key
             // before querying the server with it.
-            mdlAlreRo.SetKey(@"Software\VB and VBA Program Settings\DM\DXML", "version", localVersion);
+            mdlAlreRo.SetKey(Actualizacion.RutaRegistro, "version", localVersion);
 
             Console.WriteLine(localVersion);
 
