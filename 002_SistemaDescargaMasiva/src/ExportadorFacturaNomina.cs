@@ -1125,9 +1125,9 @@ namespace SistemaDescargaMasiva
             return nodo.Attributes?[atributo]?.Value ?? "";
         }
 
-        public static string FormaPago(string opt)
+        public static string FormaPago(string clave)
         {
-            switch (opt)
+            switch (clave)
             {
                 case "01": return "Efectivo";
                 case "02": return "Cheque nominativo";
@@ -1157,9 +1157,9 @@ namespace SistemaDescargaMasiva
             }
         }
 
-        public static string TipoPercepcion(string opt)
+        public static string TipoPercepcion(string clave)
         {
-            switch (opt)
+            switch (clave)
             {
                 case "001": return "Sueldos, Salarios  Rayas y Jornales";
                 case "002": return "Gratificación Anual (Aguinaldo)";
@@ -1211,9 +1211,9 @@ namespace SistemaDescargaMasiva
             }
         }
 
-        public static string TipoDeduccion(string opt)
+        public static string TipoDeduccion(string clave)
         {
-            switch (opt)
+            switch (clave)
             {
                 case "001": return "Seguridad social";
                 case "002": return "ISR";
@@ -1326,9 +1326,9 @@ namespace SistemaDescargaMasiva
             }
         }
 
-        public static string TipoOtroPago(string opt)
+        public static string TipoOtroPago(string clave)
         {
-            switch (opt)
+            switch (clave)
             {
                 case "001": return "Reintegro de ISR pagado en exceso (siempre que no haya sido enterado al SAT).";
                 case "002": return "Subsidio para el empleo (efectivamente entregado al trabajador).";

@@ -30,7 +30,7 @@ namespace SistemaDescargaMasiva.Readers
             bool esV4 = root?.Attribute("Version")?.Value?.StartsWith("4") == true;
             XNamespace cfdi = esV4 ? _cfdi4 : _cfdi3;
             // Despite its name this variable holds the Emisor node, not the root Comprobante.
-            XElement comprobante = root?.Element(cfdi + "Emisor");
+            XElement emisor = root?.Element(cfdi + "Emisor");
             XElement receptor = root?.Element(cfdi + "Receptor");
             XElement complemento = root?.Element(cfdi + "Complemento");
             // The stamp and payroll namespaces are the same for both versions, so only the cfdi
@@ -47,7 +47,7 @@ namespace SistemaDescargaMasiva.Readers
             var datos = new DatosCFDI
             {
                 Version = Attr(root, "Version"),
-                Emisor = Attr(comprobante, "Nombre"), RfcEmisor = Attr(comprobante, "Rfc"),
+                Emisor = Attr(emisor, "Nombre"), RfcEmisor = Attr(emisor, "Rfc"),
                 LugarExpedicion = Attr(root, "LugarExpedicion"),
                 RegistroPatronal = Attr(emisorNom, "RegistroPatronal"),
                 TipoJornada = Attr(receptorNom, "TipoJornada"),
