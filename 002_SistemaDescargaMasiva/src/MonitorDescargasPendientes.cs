@@ -178,8 +178,8 @@ namespace SistemaDescargaMasiva
                 string idsPaquetes = DescargaMasiva.ValidarSolicitud(
                     certificadoSat, authorization, idSolicitud, idDescarga);
 
-                // An empty package id list means the SAT has not finished; the request stays pending
-                // and is checked again next cycle.
+                // An empty package id list means the SAT has not finished; the request stays
+                // pending and is checked again next cycle.
                 if (string.IsNullOrEmpty(idsPaquetes))
                 {
                     Logger.Info($"Monitor: descarga {idDescarga} aún no lista en el SAT.");
